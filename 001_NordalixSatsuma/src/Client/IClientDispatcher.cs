@@ -1,0 +1,9 @@
+namespace Nordalix.Satsuma.Client
+{
+	public interface IClientDispatcher
+	{
+		IClient Client { get; }
+		bool Validated { get; set; }
+		Validator Validator { get; }
+	}
+}

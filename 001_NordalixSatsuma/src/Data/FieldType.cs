@@ -1,0 +1,101 @@
+using System;
+
+namespace Nordalix.Satsuma.Data
+{
+	public enum FieldLabel
+	{
+		None = 0,
+		Name = 1,
+		Key = 2,
+		Description = 3,
+		StartValue = 4,
+		EndValue = 5,
+		Category = 6,
+		Completed = 7,
+		Notes = 8,
+		Priority = 9,
+		ResponsibleCoworker = 10,
+		BusinessEmail = 11,
+		HomeTelephoneNumber = 13,
+		BusinessTelephoneNumber = 14,
+		MobileTelephoneNumber = 15,
+		HomeFaxNumber = 16,
+		BusinessFaxNumber = 17,
+		Birthday = 18,
+		HomeAddress = 19,
+		BusinessAddress = 20,
+		BusinessHomePage = 21,
+		PersonalHomePage = 22,
+		PrimaryEmailAddress = 23,
+		SecondaryEmailAddress = 24,
+		JobTitle = 25,
+		NickName = 26,
+		ReceivedTime = 27,
+		SentTime = 28,
+		Location = 29,
+		FirstName = 30,
+		LastName = 31,
+		Inactive = 32,
+		CompanyNumber = 33,
+		VisitingAddress = 34
+	}
+
+	public enum FieldType
+	{
+		None = 0,
+		System = 1,
+		Text = 2,
+		Phone = 3,
+		Fax = 4,
+		Integer = 5,
+		Decimal = 6,
+		History = 7,
+		Currency = 8,
+		Percent = 9,
+		Time = 10,
+		Date = 11,
+		DateTime = 12,
+		EMail = 13,
+		URL = 14,
+		YesNo = 15,
+		Link = 16,
+		User = 17,
+		Set = 18,
+		Option = 19,
+		Color = 20,
+		MultiLink = 21,
+		Memo = 22,
+		Grade = 23,
+		Description = 24,
+		TimeStamp = 25,
+		SMS = 26,
+		Document = 27,
+		SQL = 29,
+		Automatic = 30,
+		DateQuarter = 31,
+		DateYear = 32,
+		DateWeek = 33,
+		DateMonth = 34,
+		DateFourMonths = 35,
+		DateSixMonths = 36,
+		LimeURL = 37,
+		DateTimeSeconds = 38,
+		XMLNode = 39,
+		XMLNodeList = 40,
+		HTML = 41,
+		Geography = 42,
+		Smiley = 43
+	}
+
+	public enum HardcodedEasyFieldType
+	{
+		CompanyName,
+		CompanySuffix,
+		CompanyAddress,
+		CompanyTelephone,
+		CompanyFax,
+		PersonName,
+		PersonFirstName,
+		PersonLastName
+	}
+}

@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Par.Core.Import
+{
+	internal delegate void ProgressReportEventHandler(ProgressReportEventArgs e);
+}

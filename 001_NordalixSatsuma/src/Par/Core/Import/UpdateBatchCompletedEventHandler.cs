@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Par.Core.Import
+{
+	public delegate void UpdateBatchCompletedEventHandler(int count);
+}

@@ -1,0 +1,8 @@
+namespace Nordalix.Satsuma.Par.Core.OneByOne
+{
+	internal enum ShoppingCartUpdateType
+	{
+		Added,
+		Removed
+	}
+}

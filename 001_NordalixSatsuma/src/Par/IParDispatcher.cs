@@ -1,0 +1,9 @@
+using Nordalix.Satsuma.Client;
+
+namespace Nordalix.Satsuma.Par
+{
+	public interface IParDispatcher : IClientDispatcher
+	{
+		ParConfig Config { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Nordalix.Satsuma.Par
+{
+	public enum OneByOneNewAction
+	{
+		None,
+		Query,
+		Search
+	}
+}

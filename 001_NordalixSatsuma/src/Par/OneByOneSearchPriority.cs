@@ -1,0 +1,10 @@
+namespace Nordalix.Satsuma.Par
+{
+	public enum OneByOneSearchPriority
+	{
+		All,
+		CompanyNumber,
+		Phone,
+		CompanyName
+	}
+}

@@ -1,0 +1,11 @@
+namespace Nordalix.Satsuma.Par
+{
+	public enum ParClientType
+	{
+		Unknown,
+		Import,
+		OneByOne,
+		Export,
+		Unsubscribe
+	}
+}

@@ -1,0 +1,10 @@
+namespace Nordalix.Satsuma.Par
+{
+	internal enum ProcessLogType
+	{
+		File,
+		Update,
+		Add,
+		Unregister
+	}
+}

@@ -1,0 +1,8 @@
+namespace Nordalix.Satsuma.Search
+{
+	public enum CartChange
+	{
+		Added,
+		Removed
+	}
+}

@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Search
+{
+	public delegate void CartChangedEventHandler(object sender, CartChangedEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace Nordalix.Satsuma.Utility.JobsProgressNotifier
+{
+	public interface IJobsProgressNotifier
+	{
+		event JobProgressEventHandler JobAdded;
+	}
+}

@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Utility.JobsProgressNotifier
+{
+	public delegate void JobProgressEventHandler(JobProgressEventArgs e);
+}

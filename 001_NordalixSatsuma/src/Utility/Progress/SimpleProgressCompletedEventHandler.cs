@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Utility.Progress
+{
+	public delegate void SimpleProgressCompletedEventHandler(object sender, SimpleProgressCompletedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Nordalix.Satsuma.Utility.Progress
+{
+	public delegate void SimpleProgressEventHandler(object sender, string Message);
+}
