@@ -10,7 +10,7 @@ namespace Nordalix.Satsuma.Client
 {
 	public abstract class Config
 	{
-		protected static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+		protected static readonly log4net.ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		protected bool _modified = false;
 

@@ -37,7 +37,10 @@ namespace Nordalix.Satsuma.Data
 		LastName = 31,
 		Inactive = 32,
 		CompanyNumber = 33,
-		VisitingAddress = 34
+		VisitingAddress = 34,
+		Nothing = None,
+		Email = BusinessEmail,
+		Telephone = BusinessTelephoneNumber
 	}
 
 	public enum FieldType
@@ -84,7 +87,12 @@ namespace Nordalix.Satsuma.Data
 		XMLNodeList = 40,
 		HTML = 41,
 		Geography = 42,
-		Smiley = 43
+		Smiley = 43,
+		Table0 = XMLNode,
+		Table1 = XMLNodeList,
+		Table2 = HTML,
+		Table3 = Geography,
+		Table4 = Smiley
 	}
 
 	public enum HardcodedEasyFieldType

@@ -23,7 +23,7 @@ namespace Nordalix.Satsuma.Par {
     /// </summary>
     public partial class ImportDialog : Window
     {
-        private static readonly ILog _log = ClientLog.GetLog(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly log4net.ILog _log = ClientLog.GetLog(MethodBase.GetCurrentMethod().DeclaringType);
         private ObservableCollection<NewFileItem> _filesItems = new ObservableCollection<NewFileItem>();
 
         internal delegate void HandleProgressReportCallback(ProgressReportEventArgs e);
@@ -382,7 +382,7 @@ namespace Nordalix.Satsuma.Par {
             bool validated = false;
 
             try {
-                Validator validator = _dispatcher.Validator;
+                Client.Validator validator = _dispatcher.Validator;
 
                 _dispatcher.Validated = validator.ErrorCount == 0;
 

@@ -4,6 +4,7 @@ namespace Nordalix.Satsuma.Par
 	{
 		None,
 		Query,
-		Search
+		Search,
+		Create
 	}
 }

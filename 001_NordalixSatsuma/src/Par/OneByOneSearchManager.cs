@@ -22,7 +22,7 @@ namespace Nordalix.Satsuma.Par
 	public class OneByOneSearchManager : ISearchManager
 	{
 		#region Defined Constants
-		private static readonly ILog _log = ClientLog.GetLog(MethodBase.GetCurrentMethod().DeclaringType);
+		private static readonly log4net.ILog _log = ClientLog.GetLog(MethodBase.GetCurrentMethod().DeclaringType);
 		#endregion
 
 		public string BipId

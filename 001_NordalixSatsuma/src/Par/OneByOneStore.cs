@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using Nordalix.Satsuma.Control;
 using Nordalix.Satsuma.Data;
 using Nordalix.Satsuma.Client;
 using Nordalix.Satsuma.Search;

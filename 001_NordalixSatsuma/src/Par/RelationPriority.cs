@@ -4,6 +4,7 @@ namespace Nordalix.Satsuma.Par
 	{
 		Current,
 		File,
-		Parid
+		Parid,
+		InlineRelation
 	}
 }

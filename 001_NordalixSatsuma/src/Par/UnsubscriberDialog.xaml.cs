@@ -18,7 +18,7 @@ namespace Nordalix.Satsuma.Par
   /// </summary>
   public partial class UnsubscriberDialog : Window
   {
-    private static readonly ILog _log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+    private static readonly log4net.ILog _log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
     /// <summary>Backing store for cancellation text to display in the dialog.</summary>
     protected static readonly DependencyProperty CancelTitleProperty = DependencyProperty.Register("CancelTitle", typeof(string), typeof(UnsubscriberDialog));
@@ -415,7 +415,7 @@ namespace Nordalix.Satsuma.Par
       // Load the default theme
       try
       {
-        this.Resources.MergedDictionaries.Add(Themes.GetThemeDictionary());
+        this.Resources.MergedDictionaries.Add(Utility.Core.Themes.GetThemeDictionary());
       }
       catch (Exception exception)
       {

@@ -30,7 +30,7 @@ namespace Nordalix.Satsuma.Search
         /// <summary>
 		/// The readonly log instance.
 		/// </summary>
-		private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+		private static readonly log4net.ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         //Dependency properties to be able to bind
 		//the texts as DynamicResource.
@@ -511,7 +511,7 @@ namespace Nordalix.Satsuma.Search
                 _timer.Stop();
                 _timer = null;
 
-                if (_store.SearchManager.Mode == SearchManager.Mode.Invoke) {
+                if (_store.SearchManager.Mode == SearchMode.Current) {
                     EnableSearchButton(_store.SearchManager.IsSearchEnabled);
 
                     if (!(string.IsNullOrEmpty(_store.SearchManager.BipId))) {
@@ -522,7 +522,7 @@ namespace Nordalix.Satsuma.Search
                     Search();
 
                     if (SearchResultList.Items.Count == 0) {
-                        if (_store.SearchManager.Mode != SearchManager.Mode.Invoke)
+                        if (_store.SearchManager.Mode != SearchMode.Current)
                             return;
 
                         if (string.IsNullOrEmpty(_store.SearchManager.BipId)) {
@@ -614,7 +614,7 @@ namespace Nordalix.Satsuma.Search
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try {
-                Resources.MergedDictionaries.Add(Themes.GetThemeDictionary());
+                Resources.MergedDictionaries.Add(Utility.Core.Themes.GetThemeDictionary());
             }
             catch (Exception ex) {
                 _log.Debug(ex.Message);

@@ -12,5 +12,10 @@ namespace Nordalix.Satsuma.Search
 		/// records connected to the current registration date in SOS_module.
 		/// </summary>
 		Any,
+
+		/// <summary>
+		/// Update the current record: the name the search manager uses for <see cref="Current"/>.
+		/// </summary>
+		Update = Current,
 	}
 }

@@ -58,7 +58,7 @@ namespace Nordalix.Satsuma.Par.Configuration
 
 		#region Others
 
-		private static readonly ILog _log =
+		private static readonly log4net.ILog _log =
 			ClientLog.GetLog(MethodBase.GetCurrentMethod().DeclaringType);
 
 		#endregion

@@ -37,7 +37,7 @@ namespace Nordalix.Satsuma.Par.Export
     // Dependency Properties
     #region Static Fields
 
-    static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+    static readonly log4net.ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
     public static readonly RoutedEvent ApplyEvent = EventManager.RegisterRoutedEvent(
       "Apply", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ExportConfigureControl));

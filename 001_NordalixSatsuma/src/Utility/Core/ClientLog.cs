@@ -111,7 +111,7 @@ namespace Nordalix.Satsuma.Utility.Core
             }
         }
 
-        public static void DataDump(XmlDocument document, string filename, bool uniqueFilename)
+        public static void DataDump(XmlDocument document, string filename, bool uniqueFilename = false)
         {
             try
             {
@@ -151,7 +151,7 @@ namespace Nordalix.Satsuma.Utility.Core
             }
         }
 
-        public static void DebugDump(XmlDocument document, string filename, bool uniqueFilename)
+        public static void DebugDump(XmlDocument document, string filename, bool uniqueFilename = false)
         {
             try
             {

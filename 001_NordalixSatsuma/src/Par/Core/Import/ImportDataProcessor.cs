@@ -11,8 +11,6 @@ using Nordalix.Satsuma.Utility.Core;
 
 namespace Nordalix.Satsuma.Par.Core.Import
 {
-	delegate void UnregisterBatchCompletedEventHandler(int count);
-	delegate void UpdateBatchCompletedEventHandler(int count);
 
 	class RowTypeImportRules
 	{

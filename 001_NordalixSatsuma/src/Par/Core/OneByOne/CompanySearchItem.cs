@@ -461,8 +461,8 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
                                 IsInCart = false;
                             }
                         }
-                        else if (_store.Dispatcher.SelectMode == SelectMode.Single ||
-                            _store.Dispatcher.Mode == DispatcherMode.OneByOne)
+                        else if (_store.Dispatcher.SelectMode == SearchSelectMode.Single ||
+                            _store.Dispatcher.Mode == SearchMode.Current)
                         {
                             if (e.Change == CartChange.Added)
                             {

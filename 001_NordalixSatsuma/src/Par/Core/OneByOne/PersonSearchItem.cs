@@ -18,7 +18,7 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
 	/// </summary>
 	internal partial class PersonSearchItem : ListBoxItem
     {
-        protected static readonly ILog _log = ClientLog.GetLog(MethodInfo.GetCurrentMethod().DeclaringType);
+        protected static readonly log4net.ILog _log = ClientLog.GetLog(MethodInfo.GetCurrentMethod().DeclaringType);
         protected static readonly DependencyProperty ContactNameProperty = DependencyProperty.Register("ContactName", typeof(string), typeof(PersonSearchItem));
         protected static readonly DependencyProperty IsSubscribedProperty = DependencyProperty.Register("IsSubscribed", typeof(bool), typeof(PersonSearchItem));
         protected static readonly DependencyProperty ParidProperty = DependencyProperty.Register("Parid", typeof(string), typeof(PersonSearchItem));

@@ -18,7 +18,7 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
 	/// </summary>
 	internal partial class SelectClientControl : UserControl
 	{
-        private static readonly ILog _log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+        private static readonly log4net.ILog _log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         public static readonly RoutedEvent CancelEvent = EventManager.RegisterRoutedEvent("Cancel", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SelectClientControl));
 
