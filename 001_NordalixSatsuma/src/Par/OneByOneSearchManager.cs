@@ -684,7 +684,7 @@ namespace Nordalix.Satsuma.Par
 					ClientSettings.Settings.SetValue(type, false, "SearchOptions");
 				}
 
-				var selectedCompanyName = LanguageBundle.GetString(((ComboBoxItem)((ComboBox)sender).Items[((ComboBox)sender).SelectedIndex]).Name);
+				var selectedCompanyName = ((ComboBoxItem)((ComboBox)sender).Items[((ComboBox)sender).SelectedIndex]).Name;
 
 				if (!String.IsNullOrWhiteSpace(selectedCompanyName))
 				{
@@ -870,7 +870,7 @@ namespace Nordalix.Satsuma.Par
 			RefreshSearchOption("contactLastName", false);
 			RefreshSearchOption("email", false);
 			RefreshSearchOption("systemDatabases", true);
-			RefreshSearchOption("statusOption", false);
+			RefreshSearchOption("showStatusOption", false);
 			RefreshSearchOption("companyType", false);
 		}
 

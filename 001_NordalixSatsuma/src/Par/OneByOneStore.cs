@@ -97,7 +97,7 @@ namespace Nordalix.Satsuma.Par
 			if (record.Type == TableType.Company)
 				XpathExpression = String.Format("/records/company[@field-45=\"{0}\"]", record.GetValue("field-45", String.Empty));
 			else if (record.Type == TableType.Person)
-				XpathExpression = String.Format("/records/company[@field-30=\"{0}\"]", record.GetValue("field-30", String.Empty));
+				XpathExpression = String.Format("/records/person[@field-30=\"{0}\"]", record.GetValue("field-30", String.Empty));
 			else
 				throw new Exception("Invalid arg");
 
@@ -316,7 +316,7 @@ namespace Nordalix.Satsuma.Par
 
 			XmlRecords<BipXmlRecord> personRecords = new XmlRecords<BipXmlRecord>(TableType.Person);
 
-			XmlNodeList ParRecordNodes = _parRecords.SelectNodes(String.Format("/records/person[@field-45=\"{0}\"]", companyRecord.GetValue("field-44", string.Empty)));
+			XmlNodeList ParRecordNodes = _parRecords.SelectNodes(String.Format("/records/person[@field-45=\"{0}\"]", companyRecord.GetValue("field-45", string.Empty)));
 			foreach (XmlNode node in ParRecordNodes)
 				personRecords.Add(new ParXmlRecord(node, TableType.Person, _dispatcher.Client));
 

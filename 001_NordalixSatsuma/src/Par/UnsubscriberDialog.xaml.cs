@@ -358,7 +358,7 @@ namespace Nordalix.Satsuma.Par
 
         if (_affectedCompanies.Count > 0)
         {
-          foreach (ClientXmlRecord company in _clientRecords)
+          foreach (ClientXmlRecord company in _affectedCompanies)
           {
             request.Unsubscribe(company.BipId);
             affectedCount++;

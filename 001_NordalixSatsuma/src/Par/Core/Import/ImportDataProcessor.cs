@@ -1011,6 +1011,9 @@ namespace Nordalix.Satsuma.Par.Core.Import
 								_dispatcher.Config
 							);
 
+							// The host answers "add new" with a placeholder record whose id is empty or negative.
+							crmRecord.IsNew = crmRecord.Id.Length == 0 || crmRecord.Id.StartsWith("-");
+
 							if (!_clientCache.Contains(crmRecord.Id))
 							{
 								_clientCache.Add(crmRecord.Id);
