@@ -279,7 +279,7 @@ namespace Nordalix.Database.Ldc
             {
                 if (disposing)
                 {
-                    if (_database != null)
+                    if (_database != null && Marshal.IsComObject(_database))
                     {
                         Marshal.ReleaseComObject(_database);
                         _database = null;

@@ -3,6 +3,7 @@ namespace Nordalix.Database.Ldc
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.InteropServices;
+    using Microsoft.VisualBasic;
 
     /// <summary>
     /// Helper class for interop calls to software libraries
@@ -44,16 +45,15 @@ namespace Nordalix.Database.Ldc
 
             object result = null;
 
-            Type type = null;
             try
             {
                 if (string.IsNullOrEmpty(server))
                 {
-                    type = Type.GetTypeFromProgID(typeName);
+                    result = Interaction.CreateObject(typeName);
                 }
                 else
                 {
-                    type = Type.GetTypeFromProgID(typeName, server);
+                    result = Interaction.CreateObject(typeName, server);
                 }
             }
             catch (COMException ex)
@@ -64,26 +64,6 @@ namespace Nordalix.Database.Ldc
                         "that all required components have been correctly installed.",
                         typeName),
                     ex);
-            }
-
-            try
-            {
-                result = Activator.CreateInstance(type);
-            }
-            catch (COMException ex)
-            {
-                // Error code for legacy version of LDC, which does not return a value.
-                if (ex.ErrorCode == -2147023174)
-                {
-                    // Old version of LDC.
-                    throw;
-                }
-
-                throw;
-            }
-            catch (Exception)
-            {
-                throw;
             }
 
             return result;

@@ -178,7 +178,7 @@ namespace Nordalix.Database.Ldc
             }
             finally
             {
-                if (Session != null)
+                if (Session != null && Marshal.IsComObject(Session))
                 {
                     Marshal.FinalReleaseComObject(Session);
                 }
@@ -217,7 +217,7 @@ namespace Nordalix.Database.Ldc
             }
             finally
             {
-                if (Session != null)
+                if (Session != null && Marshal.IsComObject(Session))
                 {
                     Marshal.FinalReleaseComObject(Session);
                 }
@@ -243,7 +243,7 @@ namespace Nordalix.Database.Ldc
             }
             finally
             {
-                if (session != null)
+                if (session != null && Marshal.IsComObject(session))
                 {
                     Marshal.FinalReleaseComObject(session);
                 }
@@ -275,7 +275,7 @@ namespace Nordalix.Database.Ldc
                 }
                 finally
                 {
-                    if (null != ds)
+                    if (null != ds && Marshal.IsComObject(ds))
                     {
                         Marshal.FinalReleaseComObject(ds);
                     }

@@ -157,7 +157,7 @@ namespace Nordalix.Database.Ldc
                             throw new StoredProcedureNotFoundException(this.Name);
                         }
 
-                        break;
+                        goto default;
 
                     case -2130492517:
                         throw new DatabaseNotFoundException(this._databaseName);
@@ -168,7 +168,7 @@ namespace Nordalix.Database.Ldc
             }
             finally
             {
-                if (databaseAccess != null)
+                if (databaseAccess != null && Marshal.IsComObject(databaseAccess))
                 {
                     Marshal.FinalReleaseComObject(databaseAccess);
                 }

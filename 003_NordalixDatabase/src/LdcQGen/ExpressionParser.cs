@@ -46,7 +46,7 @@ namespace Nordalix.Database.LdcQGen
             {
                 try
                 {
-                    parser = Activator.CreateInstance(Type.GetTypeFromProgID("LDCQueryGenerator.ExpressionParser"));
+                    parser = Microsoft.VisualBasic.Interaction.CreateObject("LDCQueryGenerator.ExpressionParser");
 
                     tree = parser.Parse(_dataStructure.ToString(), table, expression.ToLower());
 
@@ -54,11 +54,11 @@ namespace Nordalix.Database.LdcQGen
                 }
                 finally
                 {	
-                    if (parser != null)
+                    if (parser != null && System.Runtime.InteropServices.Marshal.IsComObject(parser))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(parser);
 					}
-					if (tree != null)
+					if (tree != null && System.Runtime.InteropServices.Marshal.IsComObject(tree))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(tree);
 					}
@@ -88,7 +88,7 @@ namespace Nordalix.Database.LdcQGen
             {
                 try
                 {
-                    parser = Activator.CreateInstance(Type.GetTypeFromProgID("LDCQueryGenerator.ExpressionParser"));
+                    parser = Microsoft.VisualBasic.Interaction.CreateObject("LDCQueryGenerator.ExpressionParser");
 
                     tree = parser.ParseOptionQuery(_dataStructure.ToString(), table, expression.ToLower());
 
@@ -96,11 +96,11 @@ namespace Nordalix.Database.LdcQGen
                 }
                 finally
                 {
-                    if (parser != null)
+                    if (parser != null && System.Runtime.InteropServices.Marshal.IsComObject(parser))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(parser);
 					}
-					if (tree != null)
+					if (tree != null && System.Runtime.InteropServices.Marshal.IsComObject(tree))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(tree);
 					}

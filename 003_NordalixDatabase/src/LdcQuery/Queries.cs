@@ -22,8 +22,8 @@ namespace Nordalix.Database.LdcQuery
         {
             if (_queries == null)
             {
-                _queries = Activator.CreateInstance(
-                    Type.GetTypeFromProgID("LDCQuery.Queries"));
+                _queries = Microsoft.VisualBasic.Interaction.CreateObject(
+                    "LDCQuery.Queries");
             }
         }
 
@@ -74,7 +74,7 @@ namespace Nordalix.Database.LdcQuery
             {
                 if (disposing)
                 {
-                    if (_queries != null)
+                    if (_queries != null && System.Runtime.InteropServices.Marshal.IsComObject(_queries))
                     {
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(_queries);
                         _queries = null;

@@ -20,7 +20,7 @@ namespace Nordalix.Database.LdcQuery {
         public Query() {
             
             if (_query == null) {
-                _query = Activator.CreateInstance(Type.GetTypeFromProgID("LDCQuery.Query"));
+                _query = Microsoft.VisualBasic.Interaction.CreateObject("LDCQuery.Query");
             }
         }
         #endregion
@@ -57,7 +57,7 @@ namespace Nordalix.Database.LdcQuery {
         protected virtual void Dispose(bool disposing) {
             if (!_disposed) {
                 if (disposing) {
-                    if (_query != null) {
+                    if (_query != null && Marshal.IsComObject(_query)) {
                         Marshal.ReleaseComObject(_query);
                         _query = null;
                     }

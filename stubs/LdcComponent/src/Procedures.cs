@@ -44,6 +44,7 @@ namespace Nordalix.LdcComponent
                     throw LdcServer.Error(string.Format("Could not find stored procedure '{0}'.", procedureName), LdcServer.ProcedureNotFound);
                 }
 
+                CheckValues(database, procedureName, call);
                 try
                 {
                     return (XElement)method.Invoke(null, new object[] { database, call });
@@ -53,6 +54,57 @@ namespace Nordalix.LdcComponent
                     throw exception.InnerException;
                 }
             });
+        }
+
+        /// <summary>Checks the values against the procedure's &lt;procedure&gt;&lt;parameter name datatype length/&gt; definition in
+        /// the structure, when it has one, failing as the database's provider does.</summary>
+        private static void CheckValues(XElement database, string procedureName, ProcedureCall call)
+        {
+            XElement definition = database.Element("database").Elements("procedure")
+                .FirstOrDefault(p => string.Equals((string)p.Attribute("name"), procedureName, StringComparison.OrdinalIgnoreCase));
+            if (definition == null)
+            {
+                return;
+            }
+
+            foreach (KeyValuePair<string, object> value in call.Values)
+            {
+                XElement parameter = definition.Elements("parameter")
+                    .FirstOrDefault(p => string.Equals((string)p.Attribute("name"), value.Key, StringComparison.OrdinalIgnoreCase));
+                if (parameter == null)
+                {
+                    throw LdcServer.Error(string.Format("Procedure or function {0} has too many arguments specified.", procedureName), -2147217900);
+                }
+
+                string type = (string)parameter.Attribute("datatype");
+                int? length = (int?)parameter.Attribute("length");
+                string text = Convert.ToString(value.Value, CultureInfo.InvariantCulture) ?? string.Empty;
+                if (value.Value != null && type == "nvarchar" && length.HasValue && text.Length > length.Value)
+                {
+                    throw LdcServer.Error("Multiple-step OLE DB operation generated errors. Check each OLE DB status value, if available. No work was done.", -2147217887);
+                }
+
+                decimal number;
+                bool numeric = type == "int" || type == "float" || type == "decimal" || type == "bit";
+                if (value.Value != null && numeric && !(value.Value is bool) && !decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                {
+                    throw LdcServer.Error(string.Format("Error converting data type nvarchar to {0}.", type), -2147217913);
+                }
+            }
+        }
+
+        /// <summary>The records of a table of the database's structure (@@table); their number in @@count.</summary>
+        public static XElement csp_getrecords(XElement database, ProcedureCall call)
+        {
+            string table = call.Text("@@table");
+            if (!database.Element("database").Elements("table").Any(t => string.Equals((string)t.Attribute("name"), table, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw LdcServer.Error(string.Format("Invalid table name '{0}'.", table));
+            }
+
+            var data = new XElement("data", database.Element("data").Elements().Where(r => string.Equals(r.Name.LocalName, table, StringComparison.OrdinalIgnoreCase)));
+            call.Values["@@count"] = data.Elements().Count();
+            return data;
         }
 
         /// <summary>Adds a synchronization filter (@@name, @@filter XML); hands back its id in @@idsyncfilter.</summary>
