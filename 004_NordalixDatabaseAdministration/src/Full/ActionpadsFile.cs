@@ -38,7 +38,7 @@ namespace Nordalix.Database.Administration.Full
 			}
 			else
 			{
-				this.Id = this.IdProvider.GetNextId();
+				this.Id = IdProvider.GetNextId();
 				this.State = ItemState.New;
 			}
 		}

@@ -556,11 +556,11 @@ namespace Nordalix.Database.Administration.Full
                         return _fileStructure;
                     }
 
-                    File ldcFile = null;
+                    Data.Components.Wrapper.File ldcFile = null;
                     try
                     {
                         VerifyIsOpen();
-                        ldcFile = new File { Server = Server, SessionIdentifier = SessionId };
+                        ldcFile = new Data.Components.Wrapper.File { Server = Server, SessionIdentifier = SessionId };
                         _fileStructure = XElement.Parse (ldcFile.XML (string.Empty));
                     }
                     finally
@@ -1158,13 +1158,13 @@ namespace Nordalix.Database.Administration.Full
         /// </returns>
         internal byte[] GetFileData (int idfile)
         {
-            File ldcFile = null;
+            Data.Components.Wrapper.File ldcFile = null;
             try
             {
                 if (DatabaseConnection != null)
                     return DatabaseConnection.GetFileData (idfile);
 
-                ldcFile = new File { Server = Server, SessionIdentifier = SessionId };
+                ldcFile = new Data.Components.Wrapper.File { Server = Server, SessionIdentifier = SessionId };
                 return ldcFile.GetFile (idfile) as byte[];
             }
             finally
@@ -1407,7 +1407,7 @@ namespace Nordalix.Database.Administration.Full
                 else
                 {
                     sp = new StoredProcedure (Server, Name, "lsp_setlanguageactive");
-                    sp.Parameters.Add ("@@lang", language.Code, global::Nordalix.Database.AutomaticType.String);
+                    sp.Parameters.Add ("@@lang", language.Code);
                     sp.Parameters.Add ("@@active", language.IsActive);
                     sp.Parameters.Add ("@@runinitdb", changesCompleted == changes);
 

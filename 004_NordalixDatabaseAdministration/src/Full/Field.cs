@@ -7,7 +7,6 @@ using Nordalix.Database.Administration.Core.Meta;
 using Nordalix.Database.Administration.Core.Templates;
 using Nordalix.Database.Administration.Core.Utils;
 using Nordalix.Database.Administration.Full.Meta;
-using Nordalix.Database.Administration.Full.Persistence;
 using Nordalix.Database.Administration.Full.Interfaces;
 using ISimpleConverter = Nordalix.Database.Administration.Full.Interfaces.ISimpleConverter;
 namespace Nordalix.Database.Administration.Full
@@ -218,7 +217,7 @@ namespace Nordalix.Database.Administration.Full
 			}
 			return fieldTemplate;
 		}
-		protected override bool FinalizeLoadedAttribute(global::Nordalix.Database.Administration.Core.Attribute attribute)
+		protected override bool FinalizeLoadedAttribute(Attribute attribute)
 		{
 			bool flag = base.FinalizeLoadedAttribute(attribute);
 			if (flag)

@@ -20,8 +20,6 @@ namespace Nordalix.Database.Administration.Full
     using Nordalix.Database.Administration.Core.Meta;
 	using Nordalix.Database.Administration.Core.Utils;
 	using Nordalix.Database.Administration.Full.Meta;
-	using Nordalix.Database.Administration.Full.Serialization.Xml.Meta;
-	using Attribute = Nordalix.Database.Administration.Core.Attribute;
 
 	#endregion
 
@@ -199,7 +197,7 @@ namespace Nordalix.Database.Administration.Full
 
 		#region Methods (9)
 
-		public override Attribute Attribute(string name)
+		public override Core.Attribute Attribute(string name)
 		{
 			// The content is never exposed as an attribute; Data is the only way to reach it.
 			if (string.Compare(name, "data", true) == 0)
@@ -431,7 +429,6 @@ namespace Nordalix.Database.Administration.Full
 
 				// These states have nothing to save and return null.
 				case ItemState.Compiled:
-				case ItemState.Loaded:
 
 				case ItemState.Invalid:
 				case ItemState.Undefined:

@@ -3,7 +3,6 @@ using Nordalix.Database.Administration.Core;
 
 using System.Xml.Linq;
 using Nordalix.Database.Administration.Core.Utils;
-using Nordalix.Database.Providers;
 
 namespace Nordalix.Database.Administration.Full
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Nordalix.Database.Administration.Core;
-using Nordalix.Database.Administration.Core.Queries;
 using Nordalix.Database.Administration.Core.Utils;
 using Nordalix.Database.Administration.Full.Interfaces;
 

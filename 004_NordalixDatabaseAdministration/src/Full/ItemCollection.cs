@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Nordalix.Database.Administration.Core;
 using Nordalix.Database.Administration.Full.Interfaces;
 
 namespace Nordalix.Database.Administration.Full

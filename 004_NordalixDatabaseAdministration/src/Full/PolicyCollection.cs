@@ -16,7 +16,6 @@ using Nordalix.Database.Administration.Core.Meta;
 using Nordalix.Database.Administration.Core.Templates;
 using Nordalix.Database.Administration.Core.Utils;
 using Nordalix.Database.Administration.Simple;
-using Nordalix.Database.DataLayer.Net.Tier;
 
 namespace Nordalix.Database.Administration.Full
 {

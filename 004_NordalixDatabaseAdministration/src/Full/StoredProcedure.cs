@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Nordalix.Database.Administration.Core.Utils;
 using Nordalix.Database.Administration.Exceptions;
+using ParameterDirection = Nordalix.Database.Ldc.ParameterDirection;
 using Nordalix.LDC.Interop;
 
 namespace Nordalix.Database.Administration.Full

@@ -8,6 +8,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Nordalix.Database.Administration.Core.Utils;
+using ParameterDirection = Nordalix.Database.Ldc.ParameterDirection;
 
 namespace Nordalix.Database.Administration.Full
 {

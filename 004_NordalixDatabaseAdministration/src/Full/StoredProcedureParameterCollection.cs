@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Nordalix.Database.Administration.Core;
 using System.Runtime.InteropServices;
+using ParameterDirection = Nordalix.Database.Ldc.ParameterDirection;
 
 namespace Nordalix.Database.Administration.Full
 {
@@ -76,7 +77,7 @@ namespace Nordalix.Database.Administration.Full
                 StoredProcedureParameter parameter = Lookup(name);
                 if (parameter == null)
                 {
-                    throw new ArgumentOutOfRangeException(string.Format("The collection does not contain the parameter '{0}'.", name));
+                    throw new System.ArgumentOutOfRangeException(string.Format("The collection does not contain the parameter '{0}'.", name));
                 }
 
                 return parameter;

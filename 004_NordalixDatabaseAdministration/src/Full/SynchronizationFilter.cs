@@ -7,8 +7,8 @@ namespace Nordalix.Database.Administration.Full
 	using Nordalix.Database.Administration.Core;
 	using Nordalix.Database.Administration.Core.Utils;
 	using Nordalix.Database.Administration.Full.Extensions;
+	using ParameterDirection = Nordalix.Database.Ldc.ParameterDirection;
 
-	using Template = Nordalix.Database.Administration.Core.Templates.SynchronizationFilterTemplate;
 
 	/// <summary>
 	/// Represents a synchronization filter.

@@ -25,7 +25,7 @@ namespace Nordalix.Database.Administration.Full
             this.FileType = filetype;
             // A new file takes a fresh id and counts as loaded, so GetData never asks the database
             // for it.
-            this.Id = this.IdProvider.GetNextId();
+            this.Id = IdProvider.GetNextId();
             this.IsLoaded = true;
             this.State = ItemState.New;
         }
@@ -39,7 +39,7 @@ namespace Nordalix.Database.Administration.Full
             : base(database)
         {
             this.FileType = filetype;
-            this.Id = this.IdProvider.GetNextId();
+            this.Id = IdProvider.GetNextId();
             this.IsLoaded = true;
             this.State = ItemState.New;
             // Keeps the given array reference. State is New even when data is null.

@@ -274,7 +274,7 @@ namespace Nordalix.Database.Administration.Full
             }
 
             // Abort if a table with the same name already exists.
-            string tableName = template.GetAttribute<string>(
+            string tableName = template.GetAttribute(
                 "name", string.Empty);
             // The duplicate check uses the template's "name" attribute, which defaults to empty. A
             // template without a name skips the check and goes straight to creation.
@@ -398,13 +398,13 @@ namespace Nordalix.Database.Administration.Full
             // Check if we have a table name specified in the template, commonly used to identify tables
             // from different systems
             if (!string.IsNullOrWhiteSpace(
-                    template.GetAttribute<string>("name", string.Empty)))
+                    template.GetAttribute("name", string.Empty)))
             {
                 // A table matched by the template's name attribute is updated in place with the
                 // template. The name serves only to find the table, so a table's name is never
                 // changed this way.
                 table = this.Lookup(
-                    template.GetAttribute<string>("name", string.Empty));
+                    template.GetAttribute("name", string.Empty));
                 if (table != null)
                 {
                     table.ApplyTemplate(template);

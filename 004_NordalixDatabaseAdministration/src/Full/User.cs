@@ -4,7 +4,6 @@ using System.Linq;
 using Nordalix.Database.Administration.Core;
 using Nordalix.Database.Administration.Core.Meta;
 using Nordalix.Database.Administration.Core.Utils;
-using Nordalix.Database.Administration.Full.Events;
 using Nordalix.Database.Administration.Full.Interfaces;
 
 namespace Nordalix.Database.Administration.Full

@@ -31,7 +31,7 @@ namespace Nordalix.Database.Administration.Full
             }
             else
             {
-                this.Id = this.IdProvider.GetNextId();
+                this.Id = IdProvider.GetNextId();
                 this.State = ItemState.New;
             }
         }
@@ -74,7 +74,7 @@ namespace Nordalix.Database.Administration.Full
             }
         }
 
-        protected override bool FinalizeLoadedAttribute(Core.Attribute attribute)
+        protected override bool FinalizeLoadedAttribute(Attribute attribute)
         {
             bool returnValue = base.FinalizeLoadedAttribute(attribute);
 

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using Nordalix.Database.Administration.Core;
 using Nordalix.Database.Administration.Core.Meta;
 using Nordalix.Database.Administration.Core.Utils;
-using Nordalix.Database.Administration.Simple.Events;
 using Nordalix.Database.Administration.Core.Templates;
 
 namespace Nordalix.Database.Administration.Simple

@@ -9,7 +9,7 @@ namespace Nordalix.Database.Administration.Simple
 	/// Represents a table in a tag based synchronization.
 	/// </summary>
 	[DataContract(IsReference = true)]
-	public class SynchronizationTable : Core.Item
+	public class SynchronizationTable : Item
 	{
 		#region Backing fields for data contract serialization
 

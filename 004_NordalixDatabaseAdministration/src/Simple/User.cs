@@ -16,7 +16,7 @@ namespace Nordalix.Database.Administration.Simple
     {
         internal User(int id,
                       Dictionary<string, core.Attribute> attributes,
-                      Templates.Template template)
+                      core.Templates.Template template)
             : base(attributes, template)
         {
             this.Id = id;

@@ -150,7 +150,7 @@ namespace Nordalix.Database.Administration.Core.Templates
             // Only 0 and 1 are valid, one for each field of a relation.
             if (index < 0 || index > 1)
             {
-                throw new ArgumentOutOfRangeException("index", index, "The index must be 0 or 1.");
+                throw new System.ArgumentOutOfRangeException("index", index, "The index must be 0 or 1.");
             }
 
             if (Element.Element("templates") == null)

@@ -59,7 +59,7 @@ namespace Nordalix.Database.Administration.Core.Utils
             this.AddRange(chr, chr);
         }
 
-        public void AddChars(char[] chrs)
+        public void AddChars(params char[] chrs)
         {
             if (chrs == null
                 || chrs.Length <= 0)

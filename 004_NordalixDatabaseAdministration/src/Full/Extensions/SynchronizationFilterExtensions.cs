@@ -5,6 +5,7 @@ namespace Nordalix.Database.Administration.Full.Extensions
     using Nordalix.Database.Administration.Core.Meta;
     using Nordalix.Database.Administration.Core.Utils;
     using Nordalix.Database.Administration.Simple;
+    using Nordalix.Database.Administration.Core;
 
     /// <summary>
     /// Extend the <see cref="Simple.SynchronizationFilter"/> class with database dependant methods.

@@ -26,7 +26,7 @@ namespace Nordalix.Database.Administration.Full.Extensions
 
         internal static void Initialize(
             this SynchronizationTable This,
-            SynchronizationFilter filter,
+            Simple.SynchronizationFilter filter,
             Table sourceTable)
         {
             This.Filter = filter;
