@@ -54,6 +54,7 @@ namespace Nordalix.LdcComponent
                         XElement item = Remap(new XElement(given), newIds);
                         string kind = item.Name.LocalName;
                         structureChanged |= StructureKinds.Contains(kind);
+                        WindowsDirectory.ResolveAccount(item);
                         switch (operation.Key)
                         {
                             case Add: AddItem(work, item, newIds, records); break;

@@ -149,25 +149,25 @@ namespace Nordalix.Data.Components.Wrapper
             return Files.Content(CurrentSession.Database, idfile);
         }
 
-        /// <summary>Directory lookups: the stand-in has no directory, so these find nothing.</summary>
+        /// <summary>Directory lookups, answered from the stand-in's own directory (see WindowsDirectory).</summary>
         public string GetDomains()
         {
-            return Read(db => new XElement("domains"));
+            return Read(db => WindowsDirectory.Domains());
         }
 
         public string FindGroups(string domain, string search)
         {
-            return Read(db => new XElement("groups"));
+            return Read(db => WindowsDirectory.Find("group", domain, search));
         }
 
         public string FindUsers(string domain, string search)
         {
-            return Read(db => new XElement("users"));
+            return Read(db => WindowsDirectory.Find("user", domain, search));
         }
 
         public string SynchronizeADUsers(bool commit)
         {
-            return Read(db => new XElement("users"));
+            return WindowsDirectory.SynchronizeUsers(CurrentSession.Database, commit).ToString();
         }
 
         private XElement Queue(string operation, string xml)
