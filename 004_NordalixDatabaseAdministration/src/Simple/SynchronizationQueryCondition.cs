@@ -229,6 +229,8 @@ namespace Nordalix.Database.Administration.Simple
         /// <param name="value">The value.</param>
         public void SetValue1(string type, string value)
         {
+            Type1 = type;
+            Value1 = value;
         }
 
         /// <summary>
