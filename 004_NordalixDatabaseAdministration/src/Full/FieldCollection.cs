@@ -346,7 +346,7 @@ namespace Nordalix.Database.Administration.Full
             fieldCreated = false;
 
             // get field type for template
-            var fieldType = Database.FieldTypes.Lookup(template.GetProperty("fieldtype", 0));
+            var fieldType = Database.FieldTypes.Lookup(template.FieldType);
 
             // first try the template's key
             Field field = null;

@@ -32,7 +32,7 @@ namespace Nordalix.LdcComponent
         /// <summary>Lowest id handed to a new item of a kind (ids up to 1000 are the system's).</summary>
         public static readonly Dictionary<string, int> FirstIds = new Dictionary<string, int>
         {
-            { "table", 1001 }, { "field", 1001 }
+            { "table", 1001 }, { "field", 1001 }, { "file", 1001 }
         };
 
         /// <summary>Applies the operations in order to the named database, all or none; returns &lt;xml&gt; with a

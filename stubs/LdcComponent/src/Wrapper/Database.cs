@@ -36,7 +36,7 @@ namespace Nordalix.Data.Components.Wrapper
 
         public string getTemplates()
         {
-            XElement templates = LdcServer.Run(root => Own(root).Element("templates"));
+            XElement templates = LdcServer.Run(root => Own(root).Element("templates")) ?? ServerTemplates.Value;
             return templates == null ? string.Empty : templates.ToString();
         }
 
