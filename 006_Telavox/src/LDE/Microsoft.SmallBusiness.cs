@@ -13,7 +13,7 @@ namespace LDE {
         [DispId(364)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Struct)]
-        object Read(
+        dynamic Read(
             [In, MarshalAs(UnmanagedType.BStr)] string Name,
             [In, Optional, MarshalAs(UnmanagedType.Struct)] object Default);
 
@@ -42,5 +42,14 @@ namespace LDE {
         }
 
         
+    }
+
+    [
+        ComImport,
+        Guid("2e6fba9f-52c0-4512-9af1-48fe0123a229"),
+        TypeIdentifier
+    ]
+    public interface Settings : ISettings
+    {
     }
 }

@@ -13,6 +13,26 @@ namespace Lime
     [global::System.Runtime.InteropServices.TypeIdentifierAttribute("908CAFD0-7640-11D3-9325-444553540000", "Lime.IApplicationEvents_BeforeConfigureEventHandler")]
     public delegate void IApplicationEvents_BeforeConfigureEventHandler([MarshalAs(UnmanagedType.Interface)] PropertyPages Pages, ref bool Cancel);
     #endregion
+
+    #region Application and PropertyPages interfaces
+    // The members are those the add-in uses; the interface ids are not in the repo and are placeholders.
+    [ComImport, Guid("FBEE599B-D1B4-4557-B43F-DB814F272A92")]
+    [global::System.Runtime.InteropServices.TypeIdentifierAttribute]
+    public interface Application
+    {
+        object LoggerFactory { get; }
+        LDE.Settings Settings { get; }
+        void SplashMessage([MarshalAs(UnmanagedType.BStr)] string Message);
+        event IApplicationEvents_BeforeConfigureEventHandler BeforeConfigure;
+    }
+
+    [ComImport, Guid("1E600330-A642-43CC-A4CF-62B7A9807615")]
+    [global::System.Runtime.InteropServices.TypeIdentifierAttribute]
+    public interface PropertyPages
+    {
+        void Add([MarshalAs(UnmanagedType.Interface)] object Page);
+    }
+    #endregion
     #endregion
 
     #region PropPage.TLH

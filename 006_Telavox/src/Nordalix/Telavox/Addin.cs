@@ -35,7 +35,7 @@ namespace Nordalix.Telavox
         /// checks.
         /// </summary>
         private ILogger _logger;
-        private Application _application;
+        private Lime.Application _application;
         private TelavoxApi _api;
         private TelavoxSettings _settings;
 
@@ -75,8 +75,8 @@ namespace Nordalix.Telavox
             if (_application != null)
             {
                 // Clearing the field after the release makes a second shutdown call skip this
-                // whole block.
-                Marshal.ReleaseComObject(_application);
+                // whole block. Only a COM object has a reference to release.
+                if (Marshal.IsComObject(_application)) Marshal.ReleaseComObject(_application);
                 _application = null;
 
                 // If we encounter an exception in the Finalizer-thread when calling Application.Quit,
@@ -106,7 +106,7 @@ namespace Nordalix.Telavox
             try
             {
                 // The cast throws for any other type, and the catch below handles it.
-                _application = (Application)Application;
+                _application = (Lime.Application)Application;
                 ((dynamic)AddInInst).Object = this;
                 _logger = ((ILoggerFactory)_application.LoggerFactory).CreateLogger("General", "TelaVoxAddin");
                 LoggerHelper.HookDomainUnhandledExceptionLogging();

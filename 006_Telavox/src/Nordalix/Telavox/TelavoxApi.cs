@@ -53,7 +53,7 @@ namespace Nordalix.Telavox
         {
             var httpClient = new HttpClient(new HttpClientHandler() { UseCookies = false });
 
-            httpClient.BaseAddress = new Uri(BaseUrl);
+            httpClient.BaseAddress = new Uri(_settings.Read("BaseUrl", BaseUrl));
 
             // Set common headers for all requests
             httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -209,7 +209,7 @@ namespace Nordalix.Telavox
 
         private string _authCookie;
 
-        //Base url for the API
+        //Base url for the API, unless the settings give another
         private static readonly string BaseUrl = "https://api.telavox.se";
     }
 

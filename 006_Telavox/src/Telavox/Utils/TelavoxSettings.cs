@@ -39,6 +39,14 @@ namespace Telavox.Utils
             }
         }
 
+        /// <summary>
+        /// Reads a text entry of the add-in's section; a missing entry reads as the default.
+        /// </summary>
+        public string Read(string name, string defaultValue)
+        {
+            return _application.Settings.Item("TelavoxAddin").Read(name, defaultValue);
+        }
+
     }
 
 }
