@@ -74,6 +74,8 @@ namespace Nordalix.Telavox
             // be properly dispolsed and released by the GC.
             if (_application != null)
             {
+                _updateHandler?.Stop();
+
                 // Clearing the field after the release makes a second shutdown call skip this
                 // whole block. Only a COM object has a reference to release.
                 if (Marshal.IsComObject(_application)) Marshal.ReleaseComObject(_application);
