@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Nordalix.Stubs;
@@ -139,7 +140,7 @@ namespace Nordalix.Tests.Telavox
 				var port = Loopback.FreePort();
 				other.Prefixes.Add("http://127.0.0.1:" + port + "/");
 				other.Start();
-				var reply = Task.Run(() =>
+				Task.Run(() =>
 				{
 					var context = other.GetContext();
 					var body = Encoding.UTF8.GetBytes("{\"message\":\"Account locked\"}");
@@ -154,7 +155,6 @@ namespace Nordalix.Tests.Telavox
 				e = Assert.Throws<AggregateException>(() => login.Wait());
 				Assert.Equal("Received unexpected reply from the Telavox API:\n\nAccount locked", e.InnerException.Message);
 				Assert.False(api.IsAuthenticated());
-				reply.Wait();
 			}
 		}
 
@@ -171,7 +171,9 @@ namespace Nordalix.Tests.Telavox
 		private void Dial(string number)
 		{
 			var addin = _addin;
-			Assert.True(Task.Run(() => { addin.Dial(number); }).Wait(TimeSpan.FromSeconds(20)), "Dial did not return");
+			var dial = new Thread(() => { addin.Dial(number); });
+			dial.Start();
+			Assert.True(dial.Join(TimeSpan.FromSeconds(20)), "Dial did not return");
 		}
 
 		private object Field(string name)
