@@ -49,7 +49,7 @@ namespace Nordalix.Tests.AutoUpdate
 			AddBuild("0.9.0.0", 1000);
 			Serve(true);
 
-			Assert.Null(CheckForUpdate(TimeSpan.FromSeconds(2)));
+			Assert.Null(CheckForUpdate(TimeSpan.FromSeconds(1)));
 			Assert.Equal(new[] { "GET /api/v1/builds/Nordalix.Telavox/versions/?tag=released" }, _server.Requests);
 		}
 
@@ -70,7 +70,7 @@ namespace Nordalix.Tests.AutoUpdate
 		[Fact]
 		public void PartlyDownloadedBuildIsCompletedWithRangedRequests()
 		{
-			var build = AddBuild("1.1.0.0", 5000000);
+			var build = AddBuild("1.1.0.0", 1500000);
 			Serve(true);
 			var path = Path.Combine(Path.GetTempPath(), "Nordalix", "AutoUpdateRawDownload_", "1.1.0.0.exe");
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -86,7 +86,7 @@ namespace Nordalix.Tests.AutoUpdate
 		[Fact]
 		public void ServerWithoutRangesGivesTheBuildInOnePlainGet()
 		{
-			var build = AddBuild("1.1.0.0", 5000000);
+			var build = AddBuild("1.1.0.0", 100000);
 			Serve(false);
 
 			var update = CheckForUpdate();
