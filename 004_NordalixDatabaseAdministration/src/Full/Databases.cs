@@ -448,7 +448,7 @@ namespace Nordalix.Database.Administration.Full
                 }
             }
 
-            if (this.Lookup(database) != null)
+            if (this.Lookup(database.Name) != null)
             {
                 this.Items.Remove(database);
             }

@@ -263,10 +263,9 @@ namespace Nordalix.Database.Administration.Full
 		}
 		protected override XElement GetBatchXml(List<XElement> batch)
 		{
-			XElement xElement = null;
+			XElement xElement = base.GetBatchXml(batch);
 			if (base.State != ItemState.New)
 			{
-				xElement = base.GetBatchXml(batch);
 				if (xElement != null)
 				{
 					return new XElement("table", new object[]

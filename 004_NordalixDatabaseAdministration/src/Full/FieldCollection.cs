@@ -640,7 +640,7 @@ namespace Nordalix.Database.Administration.Full
 
                 if (field == null)
                 {
-                    LoadField(element);
+                    field = LoadField(element);
                 }
 
                 return field;

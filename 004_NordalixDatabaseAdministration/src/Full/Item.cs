@@ -8,6 +8,7 @@ namespace Nordalix.Database.Administration.Full
         protected Item(Database database, dynamic Collection)
             : base(database)
         {
+            this.Collection = Collection;
         }
 
         private dynamic Collection { get; set; }

@@ -13,7 +13,7 @@ using System.Xml.Linq;
 
 namespace Nordalix.LdcComponent
 {
-    public static class Batches
+    public static partial class Batches
     {
         public const string Add = "add", Update = "update", Remove = "remove", RemoveMember = "removemember", File = "file";
 
@@ -32,7 +32,8 @@ namespace Nordalix.LdcComponent
         /// <summary>Lowest id handed to a new item of a kind (ids up to 1000 are the system's).</summary>
         public static readonly Dictionary<string, int> FirstIds = new Dictionary<string, int>
         {
-            { "table", 1001 }, { "field", 1001 }
+            { "table", 1001 }, { "field", 1001 }, { "relation", 1001 }, { "category", 1001 }, { "string", 1001 },
+            { "user", 1001 }, { "group", 1001 }, { "policy", 1001 }
         };
 
         /// <summary>Applies the operations in order to the named database, all or none; returns &lt;xml&gt; with a
@@ -46,19 +47,19 @@ namespace Nordalix.LdcComponent
                 var records = new XElement("xml");
                 var newIds = new Dictionary<string, int>();
                 bool structureChanged = false;
-                foreach (KeyValuePair<string, XElement> operation in operations)
+                foreach (KeyValuePair<string, XElement> operation in Expand(work, operations, newIds))
                 {
                     IEnumerable<XElement> items = operation.Value.Name == "xml" ? operation.Value.Elements().ToList() : new List<XElement> { operation.Value };
                     foreach (XElement given in items)
                     {
-                        XElement item = Remap(new XElement(given), newIds);
+                        XElement item = Resolve(root, work, Remap(new XElement(given), newIds), newIds);
                         string kind = item.Name.LocalName;
                         structureChanged |= StructureKinds.Contains(kind);
                         switch (operation.Key)
                         {
                             case Add: AddItem(work, item, newIds, records); break;
                             case Update: Merge(Find(work, item, true), item); break;
-                            case Remove: Find(work, item, true).Remove(); break;
+                            case Remove: if (item.HasElements) { RemoveMembers(Find(work, item, true), item); } else { Find(work, item, true).Remove(); } break;
                             case RemoveMember: RemoveMembers(Find(work, item, true), item); break;
                             case File: StoreFile(work, item, newIds, records); break;
                         }
@@ -112,7 +113,12 @@ namespace Nordalix.LdcComponent
             }
 
             XElement container = Container(work, item);
-            int newId = NextId(Candidates(work, kind), "id" + kind, kind);
+            int newId;
+            if (!newIds.TryGetValue(kind + ":" + id.ToString(CultureInfo.InvariantCulture), out newId) || Candidates(work, kind).Any(e => (int?)e.Attribute("id" + kind) == newId))
+            {
+                newId = NextId(Candidates(work, kind), "id" + kind, kind);
+            }
+
             Record(records, newIds, kind, id, newId);
             item.SetAttributeValue("id" + kind, newId);
             container.Add(item);
@@ -134,7 +140,8 @@ namespace Nordalix.LdcComponent
         /// <summary>Replaces temporary ids given earlier in the batch ("idtable"="-1") by the new ids.</summary>
         private static XElement Remap(XElement item, Dictionary<string, int> newIds)
         {
-            foreach (XAttribute attribute in item.DescendantsAndSelf().Attributes().Where(a => a.Name.LocalName.StartsWith("id", StringComparison.Ordinal)))
+            foreach (XAttribute attribute in item.DescendantsAndSelf().Attributes().Where(a => a.Name.LocalName.StartsWith("id", StringComparison.Ordinal)
+                && (a.Parent != item || a.Name.LocalName != "id" + item.Name.LocalName)))
             {
                 int newId;
                 string kind = attribute.Name.LocalName.Substring(2);

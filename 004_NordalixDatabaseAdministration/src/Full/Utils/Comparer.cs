@@ -175,13 +175,13 @@ namespace Nordalix.Database.Administration.Full.Utils
 			if (targetAttribute != null && sourceAttribute == null)
 			{
 				// apply defaults...
-				return this.CompareAttributeValue(targetAttribute, meta.DefaultValue);
+				return this.CompareAttributeValue(targetAttribute, meta.DefaultValueToString());
 			}
 
 			if (targetAttribute == null && sourceAttribute != null)
 			{
 				// apply defaults...
-				return this.CompareAttributeValue(sourceAttribute, meta.DefaultValue);
+				return this.CompareAttributeValue(sourceAttribute, meta.DefaultValueToString());
 			}
 
 			// rest...

@@ -84,6 +84,15 @@ namespace Nordalix.Data.Components.Wrapper
                     }
                 }
 
+                // The collation is given as a language; the server's collation option for it names the SQL collation.
+                XElement collation = root.Element("attributestructure").Elements("database").Elements("attribute")
+                    .Where(a => (string)a.Attribute("name") == "collation").Elements("option").FirstOrDefault(o => (string)o.Attribute("value") == (string)given.Attribute("collation"));
+                if (collation == null)
+                {
+                    throw LdcServer.Error(string.Format("The collation '{0}' is not supported.", (string)given.Attribute("collation")));
+                }
+
+                db.Element("settings").Add(new XElement("setting", new XAttribute("name", "sys_collation"), new XAttribute("readonly", "1"), new XAttribute("value", (string)collation.Attribute("name"))));
                 root.Add(db);
             });
         }
