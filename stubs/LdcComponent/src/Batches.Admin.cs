@@ -4,7 +4,7 @@
 // - members are sent in an owner without its id (<group><user idgroup iduser/></group>, <policy><group idpolicy
 //   idgroup access/></policy>): the owner named by the member gets them added, updated or (on a remove) removed;
 // - a new relation names its two fields (<relation idrelation idfield1 idfield2/>) and is kept as
-//   <relation idrelation><field idrelation idfield side/>...</relation>;
+//   <relation idrelation><field idrelation idfield side/>...</relation>, and goes when one of its fields is removed;
 // - every temporary id of a batch gets its new id before the batch is applied, so items may name items that come
 //   later in it, by id attribute (idtable, idgroup, ...) or by an attribute whose source in the attribute structure
 //   is another kind (a table's localname names a string).
@@ -77,6 +77,23 @@ namespace Nordalix.LdcComponent
         {
             string id = "id" + item.Name.LocalName;
             return item.Attribute(id) == null && item.Elements().Any(m => m.Attribute(id) != null);
+        }
+
+        /// <summary>Removes the item, or only the members it holds; a relation goes with its fields.</summary>
+        private static void RemoveItem(XElement work, XElement item)
+        {
+            XElement existing = Find(work, item, true);
+            if (item.HasElements)
+            {
+                RemoveMembers(existing, item);
+                return;
+            }
+
+            existing.Remove();
+            if (item.Name.LocalName == "field")
+            {
+                work.Element("database").Elements("relation").Where(r => r.Elements("field").Any(f => (string)f.Attribute("idfield") == (string)item.Attribute("idfield"))).Remove();
+            }
         }
 
         /// <summary>Gives a member wrapper the id of the owner its members name, and replaces temporary ids in the

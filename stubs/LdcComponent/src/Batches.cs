@@ -59,7 +59,7 @@ namespace Nordalix.LdcComponent
                         {
                             case Add: AddItem(work, item, newIds, records); break;
                             case Update: Merge(Find(work, item, true), item); break;
-                            case Remove: if (item.HasElements) { RemoveMembers(Find(work, item, true), item); } else { Find(work, item, true).Remove(); } break;
+                            case Remove: RemoveItem(work, item); break;
                             case RemoveMember: RemoveMembers(Find(work, item, true), item); break;
                             case File: StoreFile(work, item, newIds, records); break;
                         }

@@ -56,17 +56,11 @@ namespace Nordalix.LdcComponent
             return new XElement("data");
         }
 
-        /// <summary>Turns @@lang on or off (@@active); the default language cannot be turned off.</summary>
+        /// <summary>Turns @@lang on or off (@@active).</summary>
         public static XElement lsp_setlanguageactive(XElement database, ProcedureCall call)
         {
             XElement language = Language(database, call.Text("@@lang"));
-            bool active = Flag(call, "@@active");
-            if (!active && (string)language.Attribute("default") == "1")
-            {
-                throw LdcServer.Error(string.Format("The default language '{0}' cannot be made inactive.", call.Text("@@lang")));
-            }
-
-            language.SetAttributeValue("active", active ? "1" : "0");
+            language.SetAttributeValue("active", Flag(call, "@@active") ? "1" : "0");
             return new XElement("data");
         }
 

@@ -94,12 +94,12 @@ namespace Nordalix.Database.Administration.Core.Utils
 
         public bool Validate(char chr)
         {
-            return this._ranges.Any(r => r.IsValid(chr));
+            return this.ValidateMode == StringValidateMode.RangeIsInvalid ? this._ranges.All(r => r.IsValid(chr)) : this._ranges.Any(r => r.IsValid(chr));
         }
 
         public bool Validate(string value)
         {
-            return value.ToCharArray().All(c => this._ranges.Any(r => r.IsValid(c)));
+            return value.ToCharArray().All(c => this.Validate(c));
         }
     }
 }
