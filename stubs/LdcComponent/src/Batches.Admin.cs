@@ -96,11 +96,16 @@ namespace Nordalix.LdcComponent
             }
         }
 
-        /// <summary>Gives a member wrapper the id of the owner its members name, and replaces temporary ids in the
-        /// attributes that refer to other items through their source.</summary>
-        private static XElement Resolve(XElement root, XElement work, XElement item, Dictionary<string, int> newIds)
+        /// <summary>Keeps the temporary id of an added item (AddItem records it), gives a member wrapper the id of the
+        /// owner its members name, and replaces temporary ids in the attributes that refer to other items by their source.</summary>
+        private static XElement Resolve(XElement root, XElement work, string operation, XElement given, XElement item, Dictionary<string, int> newIds)
         {
             string kind = item.Name.LocalName;
+            if (operation == Add && given.Attribute("id" + kind) != null)
+            {
+                item.SetAttributeValue("id" + kind, (string)given.Attribute("id" + kind));
+            }
+
             if (IsMemberWrapper(item))
             {
                 item.SetAttributeValue("id" + kind, (string)item.Elements().Select(m => m.Attribute("id" + kind)).First(a => a != null));

@@ -52,7 +52,7 @@ namespace Nordalix.LdcComponent
                     IEnumerable<XElement> items = operation.Value.Name == "xml" ? operation.Value.Elements().ToList() : new List<XElement> { operation.Value };
                     foreach (XElement given in items)
                     {
-                        XElement item = Resolve(root, work, Remap(new XElement(given), newIds), newIds);
+                        XElement item = Resolve(root, work, operation.Key, given, Remap(new XElement(given), newIds), newIds);
                         string kind = item.Name.LocalName;
                         structureChanged |= StructureKinds.Contains(kind);
                         switch (operation.Key)
@@ -140,8 +140,7 @@ namespace Nordalix.LdcComponent
         /// <summary>Replaces temporary ids given earlier in the batch ("idtable"="-1") by the new ids.</summary>
         private static XElement Remap(XElement item, Dictionary<string, int> newIds)
         {
-            foreach (XAttribute attribute in item.DescendantsAndSelf().Attributes().Where(a => a.Name.LocalName.StartsWith("id", StringComparison.Ordinal)
-                && (a.Parent != item || a.Name.LocalName != "id" + item.Name.LocalName)))
+            foreach (XAttribute attribute in item.DescendantsAndSelf().Attributes().Where(a => a.Name.LocalName.StartsWith("id", StringComparison.Ordinal)))
             {
                 int newId;
                 string kind = attribute.Name.LocalName.Substring(2);
