@@ -44,3 +44,24 @@ namespace Nordalix.Tests.DatabaseAdministration
 		}
 	}
 }
+namespace Nordalix.Tests.DatabaseAdministration
+{
+	public class AttributeFileTests
+	{
+		[Fact]
+		public void IconsAndQueriesAreSavedWithTheirItems()
+		{
+			var database = DemoCopy.Open();
+			var company = database.Tables.Lookup("company");
+			company.Attribute("icon").Value = new byte[] { 1, 2, 3 };
+			company.Fields.Lookup("type").Attribute("optionquery").Value = "city = 'Lund'";
+			Console.WriteLine(database.Batch.Xml);
+			database.Save();
+			Console.WriteLine(DemoCopy.State(database).Element("files"));
+			Console.WriteLine(DemoCopy.State(database).Element("database").Element("table"));
+			var reopened = DemoCopy.Reopen(database);
+			Console.WriteLine(string.Join(",", (byte[])reopened.Tables.Lookup("company").Attribute("icon").Value));
+			Console.WriteLine(reopened.Tables.Lookup("company").Fields.Lookup("type").Attribute("optionquery").Value);
+		}
+	}
+}

@@ -25,7 +25,12 @@ namespace Nordalix.Tests.DatabaseAdministration
 			database.Save();
 			var state = DemoCopy.State(database).Element("database");
 			Console.WriteLine(string.Join("\n", state.Elements("table").Select(t => t.ToString())));
-			Console.WriteLine(string.Join("\n", state.Elements("category").Select(t => t.ToString())));
+			var relation = database.Relations.Add((RelationTemplate)templates.Lookup("companyorders"));
+			Console.WriteLine(database.Batch.Xml);
+			database.Save();
+			state = DemoCopy.State(database).Element("database");
+			Console.WriteLine(string.Join("\n", state.Elements("table").Select(t => t.ToString())));
+			Console.WriteLine(string.Join("\n", state.Elements("relation").Select(t => t.ToString())));
 		}
 	}
 }

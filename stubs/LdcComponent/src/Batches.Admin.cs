@@ -7,7 +7,7 @@
 //   <relation idrelation><field idrelation idfield side/>...</relation>, and goes when one of its fields is removed;
 // - every temporary id of a batch gets its new id before the batch is applied, so items may name items that come
 //   later in it, by id attribute (idtable, idgroup, ...) or by an attribute whose source in the attribute structure
-//   is another kind (a table's localname names a string).
+//   is another kind (a table's localname names a string, its icon a file stored by UpdateFile).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,7 +29,7 @@ namespace Nordalix.LdcComponent
                 IEnumerable<XElement> given = operation.Value.Name == "xml" ? operation.Value.Elements() : new[] { operation.Value };
                 var items = new XElement(operation.Value.Name, given.SelectMany(Unwrap).OrderBy(i => operation.Key == Add && Parents.ContainsKey(i.Name.LocalName) ? 1 : 0));
                 expanded.Add(new KeyValuePair<string, XElement>(operation.Key, items));
-                foreach (XElement item in items.Elements().Where(i => operation.Key == Add && !IsMemberWrapper(i)))
+                foreach (XElement item in items.Elements().Where(i => (operation.Key == Add || operation.Key == File) && !IsMemberWrapper(i)))
                 {
                     string kind = item.Name.LocalName;
                     int id = (int?)item.Attribute("id" + kind) ?? 0;
@@ -112,7 +112,8 @@ namespace Nordalix.LdcComponent
             }
 
             XElement structure = work.Element("attributestructure") ?? root.Element("attributestructure");
-            XElement definition = structure.Elements(kind).FirstOrDefault(d => d.Attributes().All(a => (string)item.Attribute(a.Name) == a.Value))
+            XElement stored = Candidates(work, kind).FirstOrDefault(e => (string)e.Attribute("id" + kind) == (string)item.Attribute("id" + kind)) ?? item;
+            XElement definition = structure.Elements(kind).FirstOrDefault(d => d.Attributes().All(a => (string)(item.Attribute(a.Name) ?? stored.Attribute(a.Name)) == a.Value))
                 ?? structure.Elements(kind).FirstOrDefault();
             foreach (XElement attribute in definition == null ? Enumerable.Empty<XElement>() : definition.Elements("attribute"))
             {

@@ -86,7 +86,12 @@ namespace Nordalix.LdcComponent
             XElement existing = files.Elements("file").FirstOrDefault(f => (int)f.Attribute("idfile") == id);
             if (existing == null)
             {
-                int newId = NextId(files.Elements("file"), "idfile", "file");
+                int newId;
+                if (!newIds.TryGetValue("file:" + id.ToString(CultureInfo.InvariantCulture), out newId))
+                {
+                    newId = NextId(files.Elements("file"), "idfile", "file");
+                }
+
                 Record(records, newIds, "file", id, newId);
                 file.SetAttributeValue("idfile", newId);
                 files.Add(file);

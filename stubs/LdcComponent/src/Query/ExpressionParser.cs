@@ -1,5 +1,6 @@
 // Stands in for the data component's expression parser (ProgId LDCQueryGenerator.ExpressionParser). No query language
-// is rebuilt: it checks the table against the structure it is given and keeps the expression in the result's XML.
+// is rebuilt: it checks the table against the structure it is given and keeps the expression in the result's XML
+// (as its text and in its "text" attribute, which 004 reads a stored query back from).
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -33,7 +34,7 @@ namespace Nordalix.LdcComponent.QueryObjects
                 throw LdcServer.Error(string.Format("Invalid table name '{0}'.", table));
             }
 
-            return new ParseResult { XML = new XElement(kind, new XAttribute("table", table), expression).ToString() };
+            return new ParseResult { XML = new XElement(kind, new XAttribute("table", table), new XAttribute("text", expression), expression).ToString() };
         }
     }
 
