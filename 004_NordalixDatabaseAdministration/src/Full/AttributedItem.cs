@@ -37,7 +37,7 @@ if(IsSystem){throw new DeleteSystemItemException(Owner,Id);}
 DetachTemplate();State = ItemState.Deleted;if(_attributes != null){_attributes.Values.ToList().ForEach(a => a.Delete());}
 ((dynamic)Collection).Delete(this);}
 public virtual Template DetachTemplate(){var template=Template;if(template == null){return template;}
-Attributes.Values.ToList().ForEach(a => a.DetachTemplate());_template = null;SetAttribute("databasetemplate",string.Empty);return template;}
+Attributes.Values.ToList().ForEach(a => a.DetachTemplate());SetAttribute("databasetemplate",string.Empty);_template = null;return template;}
 protected virtual bool FinalizeLoadedAttribute(Attribute attribute){if(string.Compare(attribute.Metadata.Name,string.Format("id{0}",Owner),System.StringComparison.OrdinalIgnoreCase)== 0){attribute.SetValue(Id,false);}
 
 return true;}

@@ -1826,7 +1826,7 @@ namespace Nordalix.Database.Administration.Full
 			{
 				if (fields != null)
 				{
-					foreach (Field field in fields)
+					foreach (Field field in fields.Where(f => f.Id < 0))
 					{
 						field.Delete();
 					}
