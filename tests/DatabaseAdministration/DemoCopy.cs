@@ -1,24 +1,28 @@
 using System;
+using System.IO;
 using System.Xml.Linq;
 using Nordalix.LdcComponent;
 using AdminDatabase = Nordalix.Database.Administration.Full.Database;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>A copy of the stand-in's demo database under a name of its own, so each test changes only its own.</summary>
+	/// <summary>A copy of the stand-in's demo database as data/ldc.xml has it, under a name of its own, so each test
+	/// changes only its own.</summary>
 	internal static class DemoCopy
 	{
 		/// <summary>Registers the copy (with <paramref name="data"/> added to its records) and opens it as admin.</summary>
 		public static AdminDatabase Open(params XElement[] data)
 		{
 			string name = "demo-" + Guid.NewGuid().ToString("N");
-			LdcServer.Run(root =>
+			XElement copy;
+			using (Stream stream = typeof(LdcServer).Assembly.GetManifestResourceStream("Nordalix.LdcComponent.ldc.xml"))
 			{
-				var copy = new XElement(LdcServer.FindDatabase(root, "demo"));
-				copy.SetAttributeValue("name", name);
-				copy.Element("data").Add(data);
-				root.Add(copy);
-			});
+				copy = LdcServer.FindDatabase(XElement.Load(stream), "demo");
+			}
+
+			copy.SetAttributeValue("name", name);
+			copy.Element("data").Add(data);
+			LdcServer.Run(root => root.Add(copy));
 			var database = new AdminDatabase("127.0.0.1", name);
 			database.Open("admin", "admin-pw");
 			return database;

@@ -1,67 +1,65 @@
 using System;
 using System.IO;
-using File = System.IO.File;
 using System.Linq;
 using System.Text;
-using System.Xml.Linq;
 using Xunit;
+using File = System.IO.File;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
+	/// <summary>004's system files and documents, job 3 of its second issue, kept by the stand-in's file store.</summary>
 	public class FileTests
 	{
 		[Fact]
-		public void SystemFilesAndDocumentsAreSavedAndRead()
+		public void SystemFilesAndDocumentsAreSavedReadRenamedAndDeleted()
 		{
 			var database = DemoCopy.Open();
 			database.VbaFile.Data = Encoding.UTF8.GetBytes("Sub Main()\nEnd Sub");
 			database.ActionpadsFile.Data = Encoding.UTF8.GetBytes("<actionpads/>");
 			database.SettingsFile.Data = Encoding.UTF8.GetBytes("[settings]");
-			var template = database.DocumentTemplates.Add();
-			template.Name = "Offer";
-			template.Data = Encoding.UTF8.GetBytes("offer body");
-			var report = database.Reports.Add();
-			report.Name = "Sales";
-			var filter = database.Filters.Add();
-			filter.Name = "Lund";
-			var view = database.Views.Add();
-			view.Name = "Big";
+			var offer = database.DocumentTemplates.Add();
+			offer.Name = "Offer";
+			offer.Data = Encoding.UTF8.GetBytes("offer body");
+			database.Reports.Add().Name = "Sales";
+			database.Filters.Add().Name = "Lund";
+			database.Views.Add().Name = "Big";
 			database.Save();
-			Console.WriteLine(DemoCopy.State(database).Element("files"));
 
 			var reopened = DemoCopy.Reopen(database);
-			Console.WriteLine(Encoding.UTF8.GetString(reopened.VbaFile.Data));
-			var offer = reopened.DocumentTemplates.Lookup("Offer");
-			Console.WriteLine(Encoding.UTF8.GetString(offer.Data));
-			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "offer.docx");
-			offer.Save(path);
+			Assert.Equal("Sub Main()\nEnd Sub", Encoding.UTF8.GetString(reopened.VbaFile.Data));
+			Assert.Equal("<actionpads/>", Encoding.UTF8.GetString(reopened.ActionpadsFile.Data));
+			Assert.Equal("[settings]", Encoding.UTF8.GetString(reopened.SettingsFile.Data));
+			Assert.Equal(new[] { "Lund", "Big" }, new[] { reopened.Filters.ToArray().Single().Name, reopened.Views.ToArray().Single().Name });
+			string path = Path.Combine(Path.GetTempPath(), "dbadmin-" + Guid.NewGuid().ToString("N"), "offer.txt");
+			reopened.DocumentTemplates.Lookup("Offer").Save(path);
+			Assert.Equal("offer body", File.ReadAllText(path));
 			File.WriteAllText(path, "new offer body");
-			offer.Load(path);
-			offer.Name = "Offer 2";
-			reopened.Reports.ToArray().Single(r => r.Name == "Sales").Delete();
+			reopened.DocumentTemplates.Lookup("Offer").Load(path);
+			reopened.DocumentTemplates.Lookup("Offer").Name = "Offer 2";
+			reopened.Reports.ToArray().Single().Delete();
 			reopened.Save();
-			Console.WriteLine(DemoCopy.State(database).Element("files"));
+			Directory.Delete(Path.GetDirectoryName(path), true);
+
+			var third = DemoCopy.Reopen(database);
+			Assert.Null(third.DocumentTemplates.Lookup("Offer"));
+			Assert.Equal("new offer body", Encoding.UTF8.GetString(third.DocumentTemplates.Lookup("Offer 2").Data));
+			Assert.Equal("txt", third.DocumentTemplates.Lookup("Offer 2").FileExtension);
+			Assert.Empty(third.Reports.ToArray());
 		}
-	}
-}
-namespace Nordalix.Tests.DatabaseAdministration
-{
-	public class AttributeFileTests
-	{
+
 		[Fact]
-		public void IconsAndQueriesAreSavedWithTheirItems()
+		public void IconsAndQueriesAreStoredWithTheItemsNamingThem()
 		{
 			var database = DemoCopy.Open();
 			var company = database.Tables.Lookup("company");
 			company.Attribute("icon").Value = new byte[] { 1, 2, 3 };
-			company.Fields.Lookup("type").Attribute("optionquery").Value = "city = 'Lund'";
-			Console.WriteLine(database.Batch.Xml);
+			company.Fields.Lookup("type").Attribute("optionquery").Value = "City = 'Lund'";
 			database.Save();
-			Console.WriteLine(DemoCopy.State(database).Element("files"));
-			Console.WriteLine(DemoCopy.State(database).Element("database").Element("table"));
-			var reopened = DemoCopy.Reopen(database);
-			Console.WriteLine(string.Join(",", (byte[])reopened.Tables.Lookup("company").Attribute("icon").Value));
-			Console.WriteLine(reopened.Tables.Lookup("company").Fields.Lookup("type").Attribute("optionquery").Value);
+
+			var reopened = DemoCopy.Reopen(database).Tables.Lookup("company");
+			Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])reopened.Attribute("icon").Value);
+			Assert.Equal("city = 'lund'", reopened.Fields.Lookup("type").Attribute("optionquery").Value);
+			Assert.True(reopened.GetAttribute("icon", 0) > 1000);
 		}
 	}
 }

@@ -2,11 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using DatabaseSnapshotConnection = Nordalix.Database.Administration.Full.DatabaseSnapshotConnection;
+using Nordalix.Database.Administration.Core;
 using Xunit;
 using AdminDatabase = Nordalix.Database.Administration.Full.Database;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
+	/// <summary>004's read-only open from a snapshot folder, job 6 of its second issue.</summary>
 	public class SnapshotTests
 	{
 		// A snapshot folder: the component's answers saved one per file (layout in the README, 004).
@@ -26,7 +28,7 @@ namespace Nordalix.Tests.DatabaseAdministration
   <user iduser='1' username='admin' />
 </database>");
 			File.WriteAllText(Path.Combine(folder, "files.xml"), "<files />");
-			File.WriteAllText(Path.Combine(folder, "templates.xml"), "<templates />");
+			File.WriteAllText(Path.Combine(folder, "templates.xml"), "<databasetemplatestructure><table name='order' iscreatable='1' /></databasetemplatestructure>");
 			File.WriteAllText(Path.Combine(folder, "owner.xml"), "<xml><database name='offline' datasource='127.0.0.1' /></xml>");
 			return folder;
 		}
@@ -34,15 +36,28 @@ namespace Nordalix.Tests.DatabaseAdministration
 		[Fact]
 		public void SnapshotOpensReadOnly()
 		{
-			var database = new AdminDatabase(new DatabaseSnapshotConnection(WriteSnapshot()));
+			string folder = WriteSnapshot();
+			var database = new AdminDatabase(new DatabaseSnapshotConnection(folder));
 			database.Open("anyone", "");
+			Directory.Delete(folder, true);
 
-			Assert.Equal("offline", database.Name);
+			Assert.True(database.IsOpen);
+			Assert.Equal(new[] { "offline", "127.0.0.1", "7" }, new[] { database.Name, database.Server, database.Timestamp });
 			Assert.Equal("company", database.Tables.ToArray().Single().Name);
 			Assert.Equal("name", database.Tables.ToArray().Single().Fields.ToArray().Single().Name);
 			Assert.Equal("admin", database.Users.ToArray().Single().Username);
-			Assert.Equal("7", database.Timestamp);
+			Assert.Equal("order", database.Templates.GetTemplates(true).Single().Name);
+			Assert.Null(database.Settings);
 			Assert.Throws<NotSupportedException>(() => database.Save());
+		}
+
+		[Fact]
+		public void ASnapshotNeedsAllItsFiles()
+		{
+			string folder = WriteSnapshot();
+			File.Delete(Path.Combine(folder, "files.xml"));
+			Assert.Throws<DatabaseSnapshotFileDoesNotExistException>(() => new DatabaseSnapshotConnection(folder));
+			Directory.Delete(folder, true);
 		}
 	}
 }

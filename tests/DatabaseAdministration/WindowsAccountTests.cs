@@ -1,41 +1,52 @@
-using System;
 using System.Linq;
-using System.Xml.Linq;
+using Nordalix.Database.Administration.Core;
+using Nordalix.LdcComponent;
 using Xunit;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
+	/// <summary>004's Windows accounts, job 2 of its second issue: the stand-in answers from
+	/// stubs/LdcComponent/data/directory.xml.</summary>
 	public class WindowsAccountTests
 	{
+		private const string OlleSid = "S-1-5-21-3623811015-3361044348-30300820-1104";
+
 		[Fact]
-		public void AccountsAreFoundTiedAndSynchronized()
+		public void AccountsAreFoundTiedToUsersAndGroupsAndSynchronized()
 		{
 			var database = DemoCopy.Open();
 			var directory = database.ActiveDirectory;
-			Console.WriteLine(string.Join(",", directory.Domains.Select(d => d.Name + d.IsDefault)));
-			Console.WriteLine(directory.FindDomain("nord").Name);
-			var groups = directory.FindGroups("nordalix", "crm");
-			Console.WriteLine(string.Join(",", groups.Select(g => g.Account + "|" + g.DisplayName)));
-			var users = directory.FindUsers("NORDALIX", "anna");
-			Console.WriteLine(string.Join(",", users.Select(g => g.Account + "|" + g.Sid)));
-			database.Users.Lookup("anna").WindowsAccount = users.Single();
-			database.Groups.Lookup("Sales").WindowsAccount = groups.Last();
+			Assert.Equal(new[] { "NORDALIX", "BRANCH" }, directory.Domains.Select(d => d.Name).ToArray());
+			Assert.True(directory.FindDomain("nord").IsDefault);
+			WindowsGroup[] groups = directory.FindGroups("nordalix", "crm");
+			Assert.Equal(new[] { "NORDALIX\\crm-admins", "NORDALIX\\crm-sales" }, groups.Select(g => g.Account).ToArray());
+			WindowsUser anna = directory.FindUsers("NORDALIX", "berg").Single();
+			database.Users.Lookup("anna").WindowsAccount = anna;
+			database.Groups.Lookup("Sales").WindowsAccount = groups[1];
+			database.SetWindowsGroup(groups[0]);
 			database.Save();
+
 			var reopened = DemoCopy.Reopen(database);
-			Console.WriteLine(reopened.Users.Lookup("anna").WindowsAccount.Account);
-			Console.WriteLine(reopened.Groups.Lookup("Sales").WindowsAccount.Account);
-			LdcServerEdit(database);
-			var changed = reopened.ActiveDirectory.SynchronizeWindowsUsers(true);
-			Console.WriteLine(string.Join(",", changed.Select(g => g.Account + "|" + g.DisplayName)));
-			Console.WriteLine(reopened.Users.Lookup("olle").WindowsAccount.Account);
-			Console.WriteLine(database.WindowsGroup == null);
-			Assert.Throws<Nordalix.Database.Administration.Core.DomainDoesNotSupportUserSearchException>(() => directory.FindUsers("BRANCH", ""));
+			Assert.Equal("NORDALIX\\anna", reopened.Users.Lookup("anna").WindowsAccount.Account);
+			Assert.Equal("NORDALIX\\crm-sales", reopened.Groups.Lookup("Sales").WindowsAccount.Account);
+			Assert.Equal(groups[0].Sid, reopened.WindowsGroup.Sid);
+
+			LdcServer.Run(root => LdcServer.FindDatabase(root, database.Name).Element("database").Elements("user")
+				.Single(u => (string)u.Attribute("username") == "olle").SetAttributeValue("sid", OlleSid));
+			WindowsUser[] changed = reopened.ActiveDirectory.SynchronizeWindowsUsers(true);
+			Assert.Equal(new[] { "NORDALIX\\olle" }, changed.Select(u => u.Account).ToArray());
+			Assert.Equal("NORDALIX\\olle", reopened.Users.Lookup("olle").WindowsAccount.Account);
+			Assert.Empty(reopened.ActiveDirectory.SynchronizeWindowsUsers(false));
 		}
 
-		private static void LdcServerEdit(Nordalix.Database.Administration.Full.Database database)
+		[Fact]
+		public void ADomainIsSearchedOnlyForWhatItAllows()
 		{
-			Nordalix.LdcComponent.LdcServer.Run(root => Nordalix.LdcComponent.LdcServer.FindDatabase(root, database.Name).Element("database").Elements("user")
-				.Single(u => (string)u.Attribute("username") == "olle").SetAttributeValue("sid", "S-1-5-21-3623811015-3361044348-30300820-1104"));
+			var directory = DemoCopy.Open().ActiveDirectory;
+			Assert.Equal("bergen", directory.FindGroups("branch", "*").Single().AccountName);
+			Assert.Throws<DomainDoesNotSupportUserSearchException>(() => directory.FindUsers("branch", "*"));
+			Assert.Throws<DomainDoesNotExistException>(() => directory.FindGroups("elsewhere", "*"));
+			Assert.Empty(directory.FindUsers("nordalix", "nobody"));
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Nordalix.LdcComponent
             foreach (KeyValuePair<string, XElement> operation in operations)
             {
                 IEnumerable<XElement> given = operation.Value.Name == "xml" ? operation.Value.Elements() : new[] { operation.Value };
-                var items = new XElement(operation.Value.Name, given.SelectMany(Unwrap).OrderBy(i => operation.Key == Add && Parents.ContainsKey(i.Name.LocalName) ? 1 : 0));
+                var items = new XElement("xml", given.SelectMany(Unwrap).OrderBy(i => operation.Key == Add && Parents.ContainsKey(i.Name.LocalName) ? 1 : 0));
                 expanded.Add(new KeyValuePair<string, XElement>(operation.Key, items));
                 foreach (XElement item in items.Elements().Where(i => (operation.Key == Add || operation.Key == File) && !IsMemberWrapper(i)))
                 {
