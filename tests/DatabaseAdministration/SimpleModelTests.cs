@@ -45,7 +45,11 @@ namespace Nordalix.Tests.DatabaseAdministration
 			var buyers = copies.GetGroup("Buyers");
 			Assert.Equal(new[] { 2 }, buyers.Users);
 			Assert.Equal(AccessType.ReadWriteAddDelete, copies.GetPolicy("Buyers only").GetAccess(buyers));
-			Assert.Equal("company", copies.GetSynchronizationFilter("Mobile").ParentTable.Name);
+			var mobile = copies.GetSynchronizationFilter("Mobile");
+			Assert.Equal("company", mobile.ParentTable.Name);
+			mobile.Name = "Road";
+			copies.MergeAndSave(mobile);
+			Assert.Equal(new[] { "Road" }, DemoCopy.Reopen(database).SimpleDatabase.SynchronizationFilterNames);
 
 			var kim = copies.GetUser("kim");
 			kim.Delete();

@@ -29,7 +29,8 @@ namespace Nordalix.Tests.DatabaseAdministration
 			var reopened = DemoCopy.Reopen(database);
 			Assert.Equal("NORDALIX\\anna", reopened.Users.Lookup("anna").WindowsAccount.Account);
 			Assert.Equal("NORDALIX\\crm-sales", reopened.Groups.Lookup("Sales").WindowsAccount.Account);
-			Assert.Equal(groups[0].Sid, reopened.WindowsGroup.Sid);
+			// The database's group is named by the local LookupAccountSid (Windows only), which knows no such SID.
+			Assert.Equal(new[] { groups[0].Sid, groups[0].Sid, "" }, new[] { reopened.WindowsGroup.Sid, reopened.WindowsGroup.AccountName, reopened.WindowsGroup.Domain });
 
 			LdcServer.Run(root => LdcServer.FindDatabase(root, database.Name).Element("database").Elements("user")
 				.Single(u => (string)u.Attribute("username") == "olle").SetAttributeValue("sid", OlleSid));
