@@ -37,6 +37,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 			reopened.DocumentTemplates.Lookup("Offer").Load(path);
 			reopened.DocumentTemplates.Lookup("Offer").Name = "Offer 2";
 			reopened.Reports.ToArray().Single().Delete();
+			reopened.VbaFile.Data = Encoding.UTF8.GetBytes("Sub Other()\nEnd Sub");
 			reopened.Save();
 			Directory.Delete(Path.GetDirectoryName(path), true);
 
@@ -45,6 +46,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Equal("new offer body", Encoding.UTF8.GetString(third.DocumentTemplates.Lookup("Offer 2").Data));
 			Assert.Equal("txt", third.DocumentTemplates.Lookup("Offer 2").FileExtension);
 			Assert.Empty(third.Reports.ToArray());
+			Assert.Equal("Sub Other()\nEnd Sub", Encoding.UTF8.GetString(third.VbaFile.Data));
 		}
 
 		[Fact]
