@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Xml.Linq;
 using Nordalix.LdcComponent;
 using AdminDatabase = Nordalix.Database.Administration.Full.Database;
@@ -14,11 +13,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 		public static AdminDatabase Open(params XElement[] data)
 		{
 			string name = "demo-" + Guid.NewGuid().ToString("N");
-			XElement copy;
-			using (Stream stream = typeof(LdcServer).Assembly.GetManifestResourceStream("Nordalix.LdcComponent.ldc.xml"))
-			{
-				copy = LdcServer.FindDatabase(XElement.Load(stream), "demo");
-			}
+			XElement copy = LdcServer.FindDatabase(LdcServer.LoadData("ldc.xml"), "demo");
 
 			copy.SetAttributeValue("name", name);
 			copy.Element("data").Add(data);

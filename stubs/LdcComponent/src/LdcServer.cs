@@ -41,6 +41,15 @@ namespace Nordalix.LdcComponent
         private static readonly Dictionary<string, SessionState> Sessions = new Dictionary<string, SessionState>();
         private static XElement _root;
 
+        /// <summary>Reads one of the stand-in's data files (data/<paramref name="name"/>, embedded) as it ships.</summary>
+        public static XElement LoadData(string name)
+        {
+            using (Stream stream = typeof(LdcServer).Assembly.GetManifestResourceStream("Nordalix.LdcComponent." + name))
+            {
+                return XElement.Load(stream);
+            }
+        }
+
         /// <summary>Runs <paramref name="work"/> on the state under the server's lock.</summary>
         public static T Run<T>(Func<XElement, T> work)
         {
@@ -48,10 +57,7 @@ namespace Nordalix.LdcComponent
             {
                 if (_root == null)
                 {
-                    using (Stream stream = typeof(LdcServer).Assembly.GetManifestResourceStream("Nordalix.LdcComponent.ldc.xml"))
-                    {
-                        _root = XElement.Load(stream);
-                    }
+                    _root = LoadData("ldc.xml");
                 }
 
                 return work(_root);

@@ -3,7 +3,6 @@
 // <group|user objectSid sAMAccountName displayName/>.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -11,13 +10,7 @@ namespace Nordalix.LdcComponent
 {
     public static class WindowsDirectory
     {
-        private static readonly Lazy<XElement> Root = new Lazy<XElement>(() =>
-        {
-            using (Stream stream = typeof(WindowsDirectory).Assembly.GetManifestResourceStream("Nordalix.LdcComponent.directory.xml"))
-            {
-                return XElement.Load(stream);
-            }
-        });
+        private static readonly Lazy<XElement> Root = new Lazy<XElement>(() => LdcServer.LoadData("directory.xml"));
 
         /// <summary>&lt;domains&gt;&lt;domain name default group user/&gt;...</summary>
         public static XElement Domains()
