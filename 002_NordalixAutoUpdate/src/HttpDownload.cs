@@ -41,8 +41,10 @@ namespace Nordalix.AutoUpdate
             {
                 Log.Info("File exists and is larger than reported by server, deleting.");
                 File.Delete(path);
+                actualLength = 0;
             }
-            else if (actualLength < state.ContentLength)
+
+            if (actualLength < state.ContentLength)
             {
                 if (state.SupportsRanges)
                 {

@@ -26,8 +26,10 @@ namespace Nordalix.AutoUpdate
             {
                 Log.Info("File exists and is larger than reported by server, deleting.");
                 File.Delete(path);
+                actualLength = 0;
             }
-            else if (actualLength < totalLength)
+
+            if (actualLength < totalLength)
             {
                 this.GetContentWithResumeSupport(url, path);
             }

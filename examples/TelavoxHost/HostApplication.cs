@@ -40,7 +40,7 @@ namespace TelavoxHost
         }
 
         /// <summary>The add-in subscribes through the interface's event accessor.</summary>
-        public void add_BeforeConfigure(Delegate handler)
+        public virtual void add_BeforeConfigure(Delegate handler)
         {
             BeforeConfigure = Delegate.Combine(BeforeConfigure, handler);
         }

@@ -84,6 +84,20 @@ namespace Nordalix.Tests.AutoUpdate
 		}
 
 		[Fact]
+		public void LeftOverLargerThanTheBuildIsReplacedByTheBuild()
+		{
+			var build = AddBuild("1.1.0.0", 100000);
+			Serve(true);
+			var path = Path.Combine(Path.GetTempPath(), "Nordalix", "AutoUpdateRawDownload_", "1.1.0.0.exe");
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, new byte[150000]);
+
+			var update = CheckForUpdate();
+
+			Assert.Equal(build, File.ReadAllBytes(update.Path));
+		}
+
+		[Fact]
 		public void ServerWithoutRangesGivesTheBuildInOnePlainGet()
 		{
 			var build = AddBuild("1.1.0.0", 100000);

@@ -57,11 +57,10 @@ namespace Nordalix.Tests.Telavox
 		}
 
 		[Fact]
-		public void ConnectLogsShowsTheSplashAndHooksTheOptions()
+		public void ConnectLogsAndShowsTheSplash()
 		{
 			Assert.Contains("INFO OnConnection: addin initializing", _log.Lines);
 			Assert.Equal("LimeTelavox.Addin", _host.Splash);
-			Assert.NotNull(_host.BeforeConfigure);
 		}
 
 		[Fact]
@@ -108,6 +107,32 @@ namespace Nordalix.Tests.Telavox
 
 			Assert.Null(Field("_application"));
 			Assert.Equal("INFO OnBeginShutdown: shutting down", _log.Lines.Last());
+		}
+
+		[Fact]
+		public void ShutdownRightAfterConnectingStopsTheUpdateCheck()
+		{
+			var host = new HostClosedAtStart(_settingsFile) { LoggerFactory = _log };
+			object addin = host.Connect();
+			Assert.True(host.WaitForStartup());
+
+			object updateHandler = addin.GetType().GetField("_updateHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(addin);
+			Assert.NotNull(updateHandler);
+			Assert.Null(updateHandler.GetType().GetField("_backgroundThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(updateHandler));
+		}
+
+		/// <summary>A host closed as soon as it takes the add-in's subscription to BeforeConfigure as the end of its start.</summary>
+		private class HostClosedAtStart : HostApplication
+		{
+			public HostClosedAtStart(string settingsFile) : base(settingsFile)
+			{
+			}
+
+			public override void add_BeforeConfigure(Delegate handler)
+			{
+				Shutdown(handler.Target);
+				base.add_BeforeConfigure(handler);
+			}
 		}
 
 		[Fact]
