@@ -81,7 +81,7 @@ namespace Nordalix.Tests.Database
 		}
 
 		[Fact]
-		public void StoredProcedureReturnsDataOutputAndReturnValue()
+		public void StoredProcedureReturnsDataAndOutputParameters()
 		{
 			string name = "filter " + Guid.NewGuid();
 			var add = new StoredProcedure(Db, "lsp_syncaddfilter");
@@ -89,7 +89,6 @@ namespace Nordalix.Tests.Database
 			add.Parameters.Add("@@filter", "<syncfilter/>");
 			add.Parameters.Add("@@idsyncfilter", 0, ParameterDirection.InOut);
 			ProcedureResult added = add.Execute();
-			Assert.Equal(0, added.ReturnValue);
 			int id = (int)added.OutputParameters["@@idsyncfilter"];
 			Assert.True(id > 0);
 

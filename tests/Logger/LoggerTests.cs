@@ -59,6 +59,7 @@ namespace Nordalix.Tests.Logger
 			Assert.Contains("Exception Type: System.ApplicationException", text);
 			Assert.Contains(" * Number = 0046701234567", text);
 			Assert.Contains("HRESULT: 0x80131600", text);
+			Assert.Contains("Inner Exception: ", text);
 			Assert.True(text.IndexOf("Inner Exception: ") < text.IndexOf("inner cause"));
 			Assert.Contains("Exception Type: System.InvalidOperationException", text);
 		}
