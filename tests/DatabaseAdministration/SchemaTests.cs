@@ -107,5 +107,44 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Equal("integer", copy.FieldTypes.Lookup((int)comparer.TargetStructureLog.Element("table").Elements("field").First(f => (string)f.Attribute("name") == "name").Attribute("fieldtype")).Name);
 			Assert.Equal(demo.Xml.ToString(), Admin.Open("demo", "admin", "admin-pw").Xml.ToString());
 		}
+
+		[Fact]
+		public void ComparisonSkipsSwitchedOffLanguagesAndSeesAnotherPolicy()
+		{
+			AdminDatabase database = Admin.Create("dbadmin-compare-again");
+			database.SetLanguages(new[] { "en", "sv", "fi" }, "en");
+			Table note = database.Tables.Add("note");
+			note.DisplayName.SetString("en", "Note");
+			note.DisplayName.SetString("sv", "Anteckning");
+			note.DisplayName.SetString("fi", "Muistiinpano");
+			database.Policies.Add("Other");
+			database.Save();
+			database.SetLanguages(new[] { "en", "sv", "fi", "da" }, "fi");
+			database.Save();
+			database.SetLanguages(new[] { "en", "fi" }, "en");
+			database.Save();
+
+			AdminDatabase again = Admin.Open("dbadmin-compare-again", "admin", "admin-pw");
+			Assert.True(new Comparer(again, Admin.Open("dbadmin-compare-again", "admin", "admin-pw")).CompareAll());
+
+			AdminDatabase moved = Admin.Open("dbadmin-compare-again", "admin", "admin-pw");
+			moved.Tables.Lookup("note").Policy = moved.Policies.Lookup("Other");
+			var comparer = new Comparer(again, moved);
+			Assert.False(comparer.CompareAll());
+			Assert.Equal("note", (string)comparer.TargetStructureLog.Element("table").Attribute("name"));
+		}
+
+		[Fact]
+		public void ItemsSavedWithoutADisplayNameCanBeNamedLater()
+		{
+			AdminDatabase database = Admin.Create("dbadmin-unnamed");
+			database.Tables.Add("memo").Fields.Add("body", "string");
+			database.Save();
+
+			AdminDatabase again = Admin.Open("dbadmin-unnamed", "admin", "admin-pw");
+			again.Tables.Lookup("memo").Fields.Lookup("body").DisplayName.SetString("en", "Body");
+			again.Save();
+			Assert.Equal("Body", Admin.Open("dbadmin-unnamed", "admin", "admin-pw").Tables.Lookup("memo").Fields.Lookup("body").DisplayName.GetString("en"));
+		}
 	}
 }

@@ -26,6 +26,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 			AdminDatabase asEva = Admin.Open("dbadmin-security", "eva", "eva-pw");
 			Assert.Equal(new[] { user.Id }, asEva.Groups.Lookup("Managers").Users);
 			Assert.Equal(AccessType.ReadWriteAddDelete, asEva.Policies.Lookup(policy.Id).GetAccess(group.Id));
+			Assert.Equal(AccessType.ReadWriteAddDelete, asEva.Policies.Lookup(policy.Id).GetAccess(1));
 
 			Group managers = asEva.Groups.Lookup(group.Id);
 			managers.RemoveMember(asEva.Users.Lookup(user.Id));
@@ -36,7 +37,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Equal((AccessType)3, database.Policies.Lookup(policy.Id).GetAccess(group.Id));
 			database.Policies.Lookup(policy.Id).RemoveMember(group.Id);
 			database.Save();
-			Assert.Empty(Admin.Open("dbadmin-security", "admin", "admin-pw").Policies.Lookup(policy.Id).Members);
+			Assert.Equal(new[] { 1 }, Admin.Open("dbadmin-security", "admin", "admin-pw").Policies.Lookup(policy.Id).Members);
 		}
 
 		[Fact]
@@ -73,7 +74,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 
 			Assert.True(temporary.All(id => id < 0) && new[] { policy.Id, group.Id, user.Id, table.Id }.All(id => id > 1000));
 			AdminDatabase again = Admin.Open("dbadmin-ids", "admin", "admin-pw");
-			Assert.Equal(new[] { group.Id }, again.Policies.Lookup(policy.Id).Members);
+			Assert.Equal(new[] { 1, group.Id }, again.Policies.Lookup(policy.Id).Members);
 			Assert.Equal(new[] { user.Id }, again.Groups.Lookup(group.Id).Users);
 			Assert.Equal(policy.Id, again.Tables.Lookup(table.Id).Policy.Id);
 			Assert.Equal("Client", again.Tables.Lookup(table.Id).DisplayName.GetString("en"));

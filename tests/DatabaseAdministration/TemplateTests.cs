@@ -54,5 +54,23 @@ namespace Nordalix.Tests.DatabaseAdministration
 			var names = database.SimpleDatabase.GetFieldTemplatesForTable(database.SimpleDatabase.GetTable("company")).Select(t => t.Name).ToArray();
 			Assert.Equal(new[] { "email", "contact" }, names);
 		}
+
+		[Fact]
+		public void TemplateAppliedAgainToASavedFieldSetsItsValues()
+		{
+			var database = DemoCopy.Open();
+			var email = (FieldTemplate)database.Templates.Lookup("email");
+			FieldCollection fields = database.Tables.Lookup("company").Fields;
+			Field field = fields.Add(email);
+			field.DetachTemplate();
+			field.SetAttribute("length", 200);
+			database.Save();
+			fields.ApplyTemplate(email);
+			database.Save();
+
+			field = DemoCopy.Reopen(database).Tables.Lookup("company").Fields.Lookup("email");
+			Assert.Equal("email", field.Template.Name);
+			Assert.Equal(128, field.GetAttribute("length", 0));
+		}
 	}
 }

@@ -7,7 +7,11 @@
 //   <relation idrelation><field idrelation idfield side/>...</relation>, and goes when one of its fields is removed;
 // - every temporary id of a batch gets its new id before the batch is applied, so items may name items that come
 //   later in it, by id attribute (idtable, idgroup, ...) or by an attribute whose source in the attribute structure
-//   is another kind (a table's localname names a string, its icon a file stored by UpdateFile).
+//   is another kind (a table's localname names a string, its icon a file stored by UpdateFile); a temporary string id
+//   the batch holds no string for (an item saved without a display name) gets a new, empty string in the category
+//   the attribute's sourceprm names;
+// - an item whose databasetemplate names a template (of those getTemplates serves) gets the template's plain attribute
+//   values for the attributes the batch leaves out.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -98,7 +102,7 @@ namespace Nordalix.LdcComponent
 
         /// <summary>Keeps the temporary id of an added item (AddItem records it), gives a member wrapper the id of the
         /// owner its members name, and replaces temporary ids in the attributes that refer to other items by their source.</summary>
-        private static XElement Resolve(XElement root, XElement work, string operation, XElement given, XElement item, Dictionary<string, int> newIds)
+        private static XElement Resolve(XElement root, XElement work, string operation, XElement given, XElement item, Dictionary<string, int> newIds, XElement records)
         {
             string kind = item.Name.LocalName;
             if (operation == Add && given.Attribute("id" + kind) != null)
@@ -124,9 +128,32 @@ namespace Nordalix.LdcComponent
                 {
                     value.Value = newId.ToString(CultureInfo.InvariantCulture);
                 }
+                else if (value != null && source == "string" && int.TryParse(value.Value, out newId) && newId < 0)
+                {
+                    // an id above those reserved for the strings the batch holds
+                    string key = "string:" + value.Value;
+                    newIds[key] = newIds.Where(p => p.Key.StartsWith("string:", StringComparison.Ordinal)).Select(p => p.Value + 1)
+                        .Concat(new[] { NextId(Candidates(work, "string"), "idstring", "string") }).Max();
+                    AddItem(work, new XElement("string", new XAttribute("idstring", newId), new XAttribute("idcategory", (string)attribute.Attribute("sourceprm"))), newIds, records);
+                    value.Value = newIds[key].ToString(CultureInfo.InvariantCulture);
+                }
             }
 
             return item;
+        }
+
+        private static void ApplyTemplate(XElement work, XElement item)
+        {
+            string name = (string)item.Attribute("databasetemplate");
+            XElement template = string.IsNullOrEmpty(name) ? null : (work.Element("templates") ?? ServerTemplates.Value).Descendants(item.Name)
+                .FirstOrDefault(t => (string)t.Attribute("name") == name && t.Element("attributes") != null);
+            foreach (XElement attribute in template == null ? Enumerable.Empty<XElement>() : template.Element("attributes").Elements("attribute"))
+            {
+                if (attribute.Attribute("defaultvalue") != null && item.Attribute((string)attribute.Attribute("name")) == null)
+                {
+                    item.SetAttributeValue((string)attribute.Attribute("name"), (string)attribute.Attribute("defaultvalue"));
+                }
+            }
         }
     }
 }

@@ -52,8 +52,9 @@ namespace Nordalix.LdcComponent
                     IEnumerable<XElement> items = operation.Value.Name == "xml" ? operation.Value.Elements().ToList() : new List<XElement> { operation.Value };
                     foreach (XElement given in items)
                     {
-                        XElement item = Resolve(root, work, operation.Key, given, Remap(new XElement(given), newIds), newIds);
+                        XElement item = Resolve(root, work, operation.Key, given, Remap(new XElement(given), newIds), newIds, records);
                         string kind = item.Name.LocalName;
+                        ApplyTemplate(work, item);
                         structureChanged |= StructureKinds.Contains(kind);
                         WindowsDirectory.ResolveAccount(item);
                         switch (operation.Key)
@@ -127,6 +128,12 @@ namespace Nordalix.LdcComponent
 
             Record(records, newIds, kind, id, newId);
             item.SetAttributeValue("id" + kind, newId);
+            if (kind == "policy" && !item.Elements("group").Any(g => (int?)g.Attribute("idgroup") == 1))
+            {
+                // Administrators (group 1) get full access on every new policy.
+                item.Add(new XElement("group", new XAttribute("idgroup", 1), new XAttribute("access", 15)));
+            }
+
             container.Add(item);
         }
 

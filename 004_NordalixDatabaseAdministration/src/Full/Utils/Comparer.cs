@@ -327,8 +327,8 @@ namespace Nordalix.Database.Administration.Full.Utils
 				return true;
 			}
 
-			// both strings exist...
-			foreach (var language in this.TargetDatabase.Languages)
+			// both strings exist: 004 writes a string's active languages only...
+			foreach (var language in this.TargetDatabase.Languages.ActiveLanguages)
 			{
 				if (string.Compare(targetString.GetAttributeValueString(language.Code), sourceString.GetAttributeValueString(language.Code)) != 0)
 				{
@@ -389,7 +389,7 @@ namespace Nordalix.Database.Administration.Full.Utils
 
 			return this.SourceStructure
 				.Elements("policy")
-				.SingleOrDefault(e => string.Compare(e.GetAttributeValueString("name"), attribute.Value, true) == 0);
+				.SingleOrDefault(e => string.Compare(e.GetAttributeValueString("idpolicy"), attribute.Value, true) == 0);
 		}
 
 		private XElement GetTargetPolicy(XAttribute attribute)
@@ -401,7 +401,7 @@ namespace Nordalix.Database.Administration.Full.Utils
 
 			return this.TargetStructure
 				.Elements("policy")
-				.SingleOrDefault(e => string.Compare(e.GetAttributeValueString("name"), attribute.Value, true) == 0);
+				.SingleOrDefault(e => string.Compare(e.GetAttributeValueString("idpolicy"), attribute.Value, true) == 0);
 		}
 
 		private bool CompareFields(IEnumerable<XElement> targetFields, IEnumerable<XElement> sourceFields)
