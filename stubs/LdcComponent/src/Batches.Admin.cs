@@ -130,12 +130,8 @@ namespace Nordalix.LdcComponent
                 }
                 else if (value != null && source == "string" && int.TryParse(value.Value, out newId) && newId < 0)
                 {
-                    // an id above those reserved for the strings the batch holds
-                    string key = "string:" + value.Value;
-                    newIds[key] = newIds.Where(p => p.Key.StartsWith("string:", StringComparison.Ordinal)).Select(p => p.Value + 1)
-                        .Concat(new[] { NextId(Candidates(work, "string"), "idstring", "string") }).Max();
                     AddItem(work, new XElement("string", new XAttribute("idstring", newId), new XAttribute("idcategory", (string)attribute.Attribute("sourceprm"))), newIds, records);
-                    value.Value = newIds[key].ToString(CultureInfo.InvariantCulture);
+                    value.Value = newIds["string:" + value.Value].ToString(CultureInfo.InvariantCulture);
                 }
             }
 

@@ -123,7 +123,9 @@ namespace Nordalix.LdcComponent
             int newId;
             if (!newIds.TryGetValue(kind + ":" + id.ToString(CultureInfo.InvariantCulture), out newId) || Candidates(work, kind).Any(e => (int?)e.Attribute("id" + kind) == newId))
             {
-                newId = NextId(Candidates(work, kind), "id" + kind, kind);
+                // above the ids handed or reserved for the batch's other new items of this kind
+                newId = newIds.Where(p => p.Key.StartsWith(kind + ":", StringComparison.Ordinal)).Select(p => p.Value + 1)
+                    .Concat(new[] { NextId(Candidates(work, kind), "id" + kind, kind) }).Max();
             }
 
             Record(records, newIds, kind, id, newId);
