@@ -241,7 +241,7 @@ namespace Nordalix.Satsuma.Client
 
 		public override int GetHashCode()
 		{
-			return Name.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(Name);
 		}
 
 		#region IComparable Members
