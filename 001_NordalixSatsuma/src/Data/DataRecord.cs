@@ -211,6 +211,7 @@ namespace Nordalix.Satsuma.Data
                 if (valueRemoved)
                 {
                     IsModified = true;
+                    _mappedValueCache.Clear();
 
                     if (_valueCache.ContainsKey(field.ToLower()))
                         _valueCache.Remove(field.ToLower());
@@ -225,6 +226,7 @@ namespace Nordalix.Satsuma.Data
 
             if (valueRemoved)
             {
+                _mappedValueCache.Clear();
                 if (_valueCache.ContainsKey(field.ToLower()))
                     _valueCache.Remove(field.ToLower());
             }
@@ -242,6 +244,7 @@ namespace Nordalix.Satsuma.Data
                 if (valueModified)
                 {
                     IsModified = true;
+                    _mappedValueCache.Clear();
 
                     if (_valueCache.ContainsKey(field.ToLower()))
                         _valueCache.Remove(field.ToLower());
@@ -256,6 +259,7 @@ namespace Nordalix.Satsuma.Data
 
             if (valueModified)
             {
+                _mappedValueCache.Clear();
                 if (_valueCache.ContainsKey(field.ToLower()))
                     _valueCache.Remove(field.ToLower());
             }
