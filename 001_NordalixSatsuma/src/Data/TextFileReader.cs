@@ -192,7 +192,8 @@ namespace Nordalix.Satsuma.Data
             bool isFirstLine = !_hasHeaders;
             bool cancel = false;
 
-            values = reader.ReadLine().Split(new char[] { _columnDelimiter });
+            string firstLine = reader.ReadLine() ?? string.Empty;
+            values = firstLine.Split(new char[] { _columnDelimiter });
 
             for (int index = 0; index < values.Length; index++)
             {
@@ -201,15 +202,16 @@ namespace Nordalix.Satsuma.Data
                 table.Columns.Add(column);
             }
 
-            while (!reader.EndOfStream && !cancel)
+            while ((isFirstLine || !reader.EndOfStream) && !cancel)
             {
+                string textRow = null;
                 if (isFirstLine)
                 {
                     isFirstLine = false;
-                    continue;
+                    textRow = firstLine;
                 }
-
-                string textRow = reader.ReadLine();
+                else
+                    textRow = reader.ReadLine();
                 if (string.IsNullOrWhiteSpace(textRow))
                     continue;
                 
@@ -218,7 +220,7 @@ namespace Nordalix.Satsuma.Data
 
                 foreach (DataColumn column in table.Columns)
                 {
-                    object value = ParseValue(column, values[column.Ordinal]);
+                    object value = ParseValue(column, column.Ordinal < values.Length ? values[column.Ordinal] : null);
 
                     if (value != null)
                         row[column.Ordinal] = value;
@@ -244,20 +246,22 @@ namespace Nordalix.Satsuma.Data
             document.LoadXml("<?xml version=\"1.0\" encoding=\"utf-16\"?><datarows/>");
             dataRows = document.SelectSingleNode("/datarows");
 
-            values = reader.ReadLine().Split(new char[] { _columnDelimiter });
+            string firstLine = reader.ReadLine() ?? string.Empty;
+            values = firstLine.Split(new char[] { _columnDelimiter });
 
             for (int index = 0; index < values.Length; index++)
                 columns.Add(GetColumnName(values[index], index + 1));
 
-            while (!reader.EndOfStream && !cancel)
+            while ((isFirstLine || !reader.EndOfStream) && !cancel)
             {
+                string textRow = null;
                 if (isFirstLine)
                 {
                     isFirstLine = false;
-                    continue;
+                    textRow = firstLine;
                 }
-
-                string textRow =  reader.ReadLine();
+                else
+                    textRow =  reader.ReadLine();
                 if (string.IsNullOrWhiteSpace(textRow))
                     continue;
 
@@ -266,10 +270,10 @@ namespace Nordalix.Satsuma.Data
 
                 for (int index = 0; index < columns.Count; index++)
                 {
-                    string value = ParseValue(index + 1, columns[index], values[index]);
+                    string value = ParseValue(index + 1, columns[index], index < values.Length ? values[index] : string.Empty);
 
                     if (!string.IsNullOrEmpty(value))
-                        dataRow.SetAttribute(columns[index], value);
+                        dataRow.SetAttribute(XmlConvert.EncodeLocalName(columns[index]), value);
                 }
 
                 dataRows.AppendChild(dataRow);
