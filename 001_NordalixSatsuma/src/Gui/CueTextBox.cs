@@ -87,7 +87,7 @@ namespace Nordalix.Satsuma.Gui
             set
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(_cueText) && !IsFocused)
-                    SetStyleCaption(value);
+                    SetStyleCaption(_cueText);
                 else
                     SetStyleNormal(value);
             }
