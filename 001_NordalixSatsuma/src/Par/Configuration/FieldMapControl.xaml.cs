@@ -209,8 +209,13 @@ namespace Nordalix.Satsuma.Par.Configuration
 
 				this.RaiseEvent(new RoutedEventArgs(FieldMapControl.ApplyEvent));
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				_log.Error("FieldMapControl.Apply_Click", ex);
+
+				System.Windows.MessageBox.Show(ex.Message, _client.ClientName,
+					System.Windows.MessageBoxButton.OK,
+					System.Windows.MessageBoxImage.Warning);
 			}
 		}
 
@@ -301,6 +306,8 @@ namespace Nordalix.Satsuma.Par.Configuration
 					this.FieldsPopup.IsOpen = false;
 
 					this.Expression.SelectedText = String.Format("\"<{0}>\"", this.FieldsPopupList.SelectedItem.ToString());
+
+					this.FieldsPopupList.SelectedItem = null;
 				}
 			}
 			catch (Exception ex)
