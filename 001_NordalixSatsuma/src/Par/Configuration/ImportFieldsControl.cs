@@ -675,17 +675,6 @@ namespace Nordalix.Satsuma.Par.Configuration
                 // Show combo
                 Field2Panel.Visibility = Visibility.Visible;
 
-                // Select parid
-                string link = (_client.Config as ParConfig).GetLinkField(TableType.Person, TableType.Company);
-
-                if (!string.IsNullOrEmpty(link))
-                {
-                    if (_table.Fields.Contains(link))
-                    {
-                        Field2Combo.SelectedItem = _table.Fields.Lookup(link).DisplayName;
-                    }
-                }
-
                 // Create list of sorted display names
                 StringCollection items = new StringCollection();
 
@@ -711,6 +700,17 @@ namespace Nordalix.Satsuma.Par.Configuration
                     foreach (string header in list)
                     {
                         Field2Combo.Items.Add(header);
+                    }
+                }
+
+                // Select parid
+                string link = (_client.Config as ParConfig).GetLinkField(TableType.Person, TableType.Company);
+
+                if (!string.IsNullOrEmpty(link))
+                {
+                    if (_table.Fields.Contains(link))
+                    {
+                        Field2Combo.SelectedItem = _table.Fields.Lookup(link).DisplayName;
                     }
                 }
             }
@@ -874,25 +874,6 @@ namespace Nordalix.Satsuma.Par.Configuration
                 }
             }
 
-            if (_table.Type == TableType.Company || _table.Type == TableType.Person)
-            {
-                // Select parid
-                string header = (_client.Config as ParConfig).GetParField(_table.Type);
-
-                if (!string.IsNullOrEmpty(header))
-                {
-                    if (_table.Fields.Contains(header))
-                    {
-                        Field1Combo.SelectedItem = _table.Fields.Lookup(header).DisplayName;
-
-                        if (_freeFields.Contains(header))
-                        {
-                            _freeFields.Remove(header);
-                        }
-                    }
-                }
-            }
-
             foreach (ParField field in (_client.Config as ParConfig).GetInputFields(_table.Type))
             {
                 IField fld = _table.Fields.Lookup(field.OriginalName);
@@ -915,10 +896,30 @@ namespace Nordalix.Satsuma.Par.Configuration
             }
 
             LoadField1();
+
+            if (_table.Type == TableType.Company || _table.Type == TableType.Person)
+            {
+                // Select parid
+                string header = (_client.Config as ParConfig).GetParField(_table.Type);
+
+                if (!string.IsNullOrEmpty(header))
+                {
+                    if (_table.Fields.Contains(header))
+                    {
+                        Field1Combo.SelectedItem = _table.Fields.Lookup(header).DisplayName;
+
+                        if (_freeFields.Contains(header))
+                        {
+                            _freeFields.Remove(header);
+                        }
+                    }
+                }
+            }
+
             LoadField2();
 
             // Default enabling of buttons
-            if (!string.IsNullOrEmpty(Field1Combo.Text) || _table.Fields.Contains(Field1Combo.Text))
+            if (!string.IsNullOrEmpty(Field1Combo.Text) && _table.Fields.Contains(Field1Combo.Text))
             {
                 EditButton.IsEnabled = FieldMapList.SelectedItems.Count > 0;
                 RemoveButton.IsEnabled = EditButton.IsEnabled;
