@@ -515,7 +515,15 @@ namespace Nordalix.Satsuma.Par.Core.Import
 						client.Port = _dispatcher.Config.SmtpPort;
 					}
 
-					client.Send(mail);
+					try
+					{
+						client.Send(mail);
+					}
+					finally
+					{
+						client.Dispose();
+						mail.Dispose();
+					}
 				}
 				else
 				{
