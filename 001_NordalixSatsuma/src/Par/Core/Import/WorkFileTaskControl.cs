@@ -69,7 +69,7 @@ namespace Nordalix.Satsuma.Par.Core.Import
 			// Hidden rather than Collapsed keeps the 16 by 16 slot in place, so the text does not
 			// shift when the two elements swap.
 			Loader.Visibility = System.Windows.Visibility.Hidden;
-			DoneImage.Visibility = System.Windows.Visibility.Visible;
+			DoneImage.Visibility = succeeded ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
 		}
 	}
 }
