@@ -47,6 +47,8 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
 			_bipRecord = bipRecord;
 			_store = store;
 			_store.CartChanged += Store_CartChanged;
+			Loaded += delegate { _store.CartChanged -= Store_CartChanged; _store.CartChanged += Store_CartChanged; };
+			Unloaded += delegate { _store.CartChanged -= Store_CartChanged; _bipPersonRecords = null; };
 			PersonItems = new ObservableCollection<PersonCartItem>();
 		}
 
