@@ -33,6 +33,8 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
             _store = store;
 
             _store.CartChanged += Store_CartChanged;
+            Loaded += (s, e) => { _store.CartChanged -= Store_CartChanged; _store.CartChanged += Store_CartChanged; IsInCart = _store.IsRecordInCart(_bipRecord); };
+            Unloaded += (s, e) => _store.CartChanged -= Store_CartChanged;
         }
 
         /// <summary>
