@@ -39,6 +39,12 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
             _bipRecord = bipRecord;
             _store = store;
             _store.CartChanged += new CartChangedEventHandler(Store_CartChanged);
+            this.Unloaded += new RoutedEventHandler(UserControl_Unloaded);
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            _store.CartChanged -= new CartChangedEventHandler(Store_CartChanged);
         }
 
         protected string ContactName
@@ -244,6 +250,8 @@ namespace Nordalix.Satsuma.Par.Core.OneByOne
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            _store.CartChanged -= new CartChangedEventHandler(Store_CartChanged);
+            _store.CartChanged += new CartChangedEventHandler(Store_CartChanged);
             this.ParidHeader = LanguageBundle.GetString("PersonListItem.ParidLabel");
 			this.BuyButtonText = LanguageBundle.GetString("Item.BuyButtonText");
 			this.InCartButtonText = LanguageBundle.GetString("Item.InCartButtonText");
