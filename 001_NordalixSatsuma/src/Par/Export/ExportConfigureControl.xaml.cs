@@ -401,7 +401,7 @@ namespace Nordalix.Satsuma.Par.Export
               {
                 if (relationField.Type == FieldType.MultiLink
                   && relationField.Table.Type == TableType.Company
-                  && !contactLinkFields.Contains(field.Name))
+                  && !contactLinkFields.Contains(field.DisplayName))
                   contactLinkFields.Add(field.DisplayName);
               }
             }
