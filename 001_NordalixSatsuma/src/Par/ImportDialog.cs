@@ -149,6 +149,9 @@ namespace Nordalix.Satsuma.Par {
 
                 RefreshAll();
             }
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message, _dispatcher.Client.ClientName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
             finally {
                 Cursor = Cursors.Arrow;
             }
@@ -556,7 +559,9 @@ namespace Nordalix.Satsuma.Par {
                     _log.Debug("Dispatching progress report to the worker control.");
                     WorkFileControl.ProgressReport(e);
                 }
-                catch {
+                catch (Exception ex) {
+                    _log.Error("Failed to handle progress report.", ex);
+                    MessageBox.Show(ex.Message, _dispatcher.Client.ClientName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
             }
         }
