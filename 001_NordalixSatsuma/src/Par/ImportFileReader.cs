@@ -182,6 +182,8 @@ namespace Nordalix.Satsuma.Par
     public override int Read()
     {
       _log.Debug(string.Format("Loading the file [{0}].", Filename));
+      _count = 0;
+      _rowTypeCount.Clear();
       base.Read();
       _log.Debug(string.Format("Loading {0:#,0} lines completed.", _count));
       return _count;
