@@ -49,7 +49,7 @@ namespace Nordalix.Satsuma.Par
 		}
 		public override int GetHashCode()
 		{
-			return this.Name.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Name);
 		}
 		public override string ToString()
 		{
