@@ -123,6 +123,7 @@ namespace Nordalix.Satsuma.Par
                     {
                         switch (data.ParentNode.Name.ToLower())
                         {
+                            case "contactsearchresult":
                             case "contactsearchresult1":
                                 tableType = TableType.Person;
                                 break;
