@@ -413,7 +413,7 @@ namespace Nordalix.Satsuma.Par {
       set
       {
         // Only save the value if it's different from the old value.
-        if (string.Compare(_oneByOnePassword, value, false) != 0)
+        if (string.IsNullOrEmpty(_oneByOnePassword) || string.Compare(_oneByOnePassword, value, false) != 0)
         {
           _oneByOnePassword = value;
           Write("OneByOne", "OneByOnePassword", this.EncryptDecrypt(value, true));
@@ -489,7 +489,7 @@ namespace Nordalix.Satsuma.Par {
       set
       {
         // Only save the value if it's different from the old value.
-        if (string.Compare(_oneByOneProxyPassword, value, false) != 0)
+        if (string.IsNullOrEmpty(_oneByOneProxyPassword) || string.Compare(_oneByOneProxyPassword, value, false) != 0)
         {
           _oneByOneProxyPassword = value;
           Write("OneByOne", "ProxyPassword", this.EncryptDecrypt(value, true));
@@ -935,6 +935,7 @@ namespace Nordalix.Satsuma.Par {
     /// </summary>
     protected override void IniFileRefreshed() {
       base.IniFileRefreshed();
+      _maxNumberOfHits = 0;
       _databases = null;
       _oneByOneAllowDuplicates = -1;
       _oneByOneAllowMultiSelect = -1;
