@@ -220,7 +220,7 @@ namespace Nordalix.Satsuma.Par
       {
         if (!Directory.Exists(value))
         {
-          this.SetValidationMessage(LanguageBundle.GetString("Validation.Folder", displayName, value), false);
+          this.SetValidationMessage(LanguageBundle.GetString("Validation.Folder", displayName, value), required);
         }
       }
       else
@@ -261,11 +261,11 @@ namespace Nordalix.Satsuma.Par
             {
               if (field.Type != FieldType.MultiLink)
               {
-                this.SetValidationMessage(LanguageBundle.GetString("Validation.RelationFieldMultiLink", field.RelationField.Table.DisplayName, field.RelationField.DisplayName), required);
+                this.SetValidationMessage(LanguageBundle.GetString("Validation.RelationFieldMultiLink", table.DisplayName, field.DisplayName), required);
               }
             }
 
-            if (field.RelationField.Table.Type != relatedType)
+            if ((field.RelationField != null) && (field.RelationField.Table.Type != relatedType))
             {
               this.SetValidationMessage(LanguageBundle.GetString("Validation.RelationFieldRelatedTable", table.DisplayName, field.DisplayName, relatedType.ToString()), required);
             }
@@ -564,10 +564,7 @@ namespace Nordalix.Satsuma.Par
                     }
                     else
                     {
-                      if (!persons.Fields.Contains(fieldName))
-                      {
-                        this.ValidateField(persons, fieldName, false);
-                      }
+                      this.ValidateField(persons, fieldName, false);
                     }
                   }
                 }
