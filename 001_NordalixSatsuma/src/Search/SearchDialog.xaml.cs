@@ -246,7 +246,7 @@ namespace Nordalix.Satsuma.Search
                     SearchOptionsBorder.Visibility = Visibility.Collapsed;
                     e.Handled = true;
                 }
-                else {
+                else if (e.Key == Key.Return) {
                     ApplySearchOptions();
                     e.Handled = true;
                 }
@@ -305,7 +305,7 @@ namespace Nordalix.Satsuma.Search
 							MessageBoxImage.Warning);
             }
             finally {
-                EnableSearchButton(true);
+                EnableSearchButton(_store.SearchManager.IsSearchEnabled);
                 Cursor = Cursors.Arrow;
             }
         }
@@ -552,11 +552,14 @@ namespace Nordalix.Satsuma.Search
                     else {
                         Mouse.OverrideCursor = Cursors.Wait;
 
-                        var result = _store.SearchForCompanies();
+                        try {
+                            var result = _store.SearchForCompanies();
 
-                        AutoAddItemsToCart(result);
-
-                        Mouse.OverrideCursor = Cursors.Arrow;
+                            AutoAddItemsToCart(result);
+                        }
+                        finally {
+                            Mouse.OverrideCursor = Cursors.Arrow;
+                        }
                     }
                 }
                 else {
