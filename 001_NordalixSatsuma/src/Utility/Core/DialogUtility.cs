@@ -150,8 +150,8 @@ namespace Nordalix.Satsuma.Utility.Core
                     }
                     else if (_form != null)
                     {
-                        // SetDesktopLocation places the form in desktop coordinates.
-                        _form.SetDesktopLocation(value.X, value.Y);
+                        // Location places the form in screen coordinates, matching the getter.
+                        _form.Location = value;
                     }
                 }
             }
@@ -187,7 +187,7 @@ namespace Nordalix.Satsuma.Utility.Core
                     {
                         // Keeps the current left and top, which is why LoadSizeAndPosition sets
                         // Location before Size.
-                        _form.SetDesktopBounds(_form.Left, _form.Top, value.Width, value.Height);
+                        _form.Size = value;
                     }
                 }
             }
