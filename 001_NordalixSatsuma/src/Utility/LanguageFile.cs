@@ -150,6 +150,7 @@ namespace Nordalix.Satsuma.Utility
             {
                 if (!string.IsNullOrWhiteSpace(value) && _requestedLanguage != value)
                 {
+                    _language = string.Empty;
                     if (value.ToLower() == "sv" || value.ToLower() == "no")
                     {
                         _requestedLanguage = value;
