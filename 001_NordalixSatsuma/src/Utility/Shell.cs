@@ -75,6 +75,9 @@ namespace Nordalix.Satsuma.Utility
         [DllImport("shell32.dll", EntryPoint = "SHGetFileInfo")]
         private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         private const uint SHGFI_ICON = 0x100;
         private const uint SHGFI_LARGEICON = 0x0; // 'Large icon
         private const uint SHGFI_SMALLICON = 0x1; // 'Small icon
@@ -93,6 +96,7 @@ namespace Nordalix.Satsuma.Utility
             if (imageIcon != null)
                 icon = Imaging.CreateBitmapSourceFromHIcon(imageIcon.Handle, new Int32Rect(0, 0, imageIcon.Width, imageIcon.Height), BitmapSizeOptions.FromEmptyOptions());
 
+            DestroyIcon(shfi.hIcon);
             return icon;
         }
     }
