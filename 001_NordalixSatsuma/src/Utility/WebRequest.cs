@@ -87,7 +87,7 @@ namespace Nordalix.Satsuma.Utility
 
                 // Get the response contents.
                 Stream receiveStream = response.GetResponseStream();
-                Encoding encode = System.Text.Encoding.ASCII;
+                Encoding encode = System.Text.Encoding.UTF8;
 
                 // Return the response as string.
                 StreamReader readStream = new StreamReader(receiveStream, encode);
