@@ -31,7 +31,7 @@ namespace Nordalix.AutoUpdate
 
         private readonly string _product;
 
-        private readonly CancellationTokenSource _cancellationSource;
+        private CancellationTokenSource _cancellationSource;
 
         private readonly TimeSpan _downloadDelayWhenStarted;
 
@@ -89,6 +89,11 @@ namespace Nordalix.AutoUpdate
             if (_backgroundThread != null)
             {
                 throw new InvalidOperationException("Already started.");
+            }
+
+            if (_cancellationSource.IsCancellationRequested)
+            {
+                _cancellationSource = new CancellationTokenSource();
             }
 
             _backgroundThread = new Thread(this.BackgroundThreadStart)
@@ -174,10 +179,12 @@ namespace Nordalix.AutoUpdate
                     var success = this.DownloadUpdate(recommendation);
                     if (!success || this.AvailableUpdate == null)
                     {
-                        break;
+                        sleepTime = TimeSpan.FromMinutes(15);
                     }
-
-                    this.OnUpdateAvailable();
+                    else
+                    {
+                        this.OnUpdateAvailable();
+                    }
                 }
 
                 // Check wether thread is canceled.
