@@ -48,9 +48,11 @@ namespace Nordalix.AutoUpdate
                 var startPosition = dest.Length;
                 dest.Seek(0, SeekOrigin.End);
                 source.Seek(startPosition, SeekOrigin.Begin);
+                var buffer = new byte[BufferSize];
                 while (source.Position < source.Length)
                 {
-                    source.CopyTo(dest, (int)Math.Min(source.Length - source.Position, BufferSize));
+                    var read = source.Read(buffer, 0, (int)Math.Min(source.Length - source.Position, BufferSize));
+                    dest.Write(buffer, 0, read);
 
                     if (_cancellationToken.IsCancellationRequested)
                     {
