@@ -73,12 +73,14 @@ namespace Nordalix.AutoUpdate
                             request.Abort();
                     };
 
-                    ThreadPool.RegisterWaitForSingleObject(
+                    var cancelRegistration = ThreadPool.RegisterWaitForSingleObject(
                         token.WaitHandle,
                         cancelCallback,
                         null,
                         Timeout.Infinite,
                         true);
+
+                    completionSource.Task.ContinueWith(_ => cancelRegistration.Unregister(null));
                 }
             }
 
