@@ -191,7 +191,7 @@ namespace Nordalix.Database.Ldc
         public void Logout()
         {
             dynamic Session = null;
-            if (_identifier == null)
+            if (string.IsNullOrEmpty(_identifier))
             {
                 return;
             }
