@@ -81,7 +81,7 @@ namespace Nordalix.Database.Ldc {
             Name = name;
             DataType = dataType;
             Direction = direction;
-            if (DataType == VarEnum.VT_BOOL) {
+            if (DataType == VarEnum.VT_BOOL && value != null) {
                 Value = ((bool)value) ? "-1" : "0";
             } else {
                 Value = value;
