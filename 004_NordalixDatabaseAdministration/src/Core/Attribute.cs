@@ -246,9 +246,9 @@ namespace Nordalix.Database.Administration.Core
                 // Listeners get BeforeChange even when the new value equals the old one.
                 NotifyPropertyChanged("BeforeChange");
 
-                // Strings compare by content against the stored value, and other types use the
-                // object inequality operator. Only a detected change sets IsDirty, and nothing
-                // here ever clears it.
+                // Strings compare by content against the stored value, and other types use
+                // object.Equals against the value as read. Only a detected change sets IsDirty,
+                // and nothing here ever clears it.
                 if (value is string)
                 {
                     if (!value.ToString().Equals(_value))
@@ -257,7 +257,7 @@ namespace Nordalix.Database.Administration.Core
                         IsDirty = true;
                     }
                 }
-                else if (_value != value)
+                else if (!object.Equals(Value, value))
                 {
                     _value = value;
                     IsDirty = true;

@@ -115,7 +115,7 @@ namespace Nordalix.Database.Administration.Simple
             {
                 if (value is bool) { value = ((bool)value) ? 1 : 0; }
 
-                if (a.Value != value)
+                if (!object.Equals(a.Value, value))
                 {
                     a.Value = value;
                     this.State = ItemState.Modified;
