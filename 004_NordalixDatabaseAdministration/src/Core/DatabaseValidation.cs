@@ -19,10 +19,11 @@ namespace Nordalix.Database.Administration.Core
 			{
 				if (DatabaseValidation._initialCatalogValidator == null)
 				{
-					DatabaseValidation._initialCatalogValidator = new StringValidator();
-					DatabaseValidation._initialCatalogValidator.AddRange('a', 'z');
-					DatabaseValidation._initialCatalogValidator.AddRange('0', '9');
-					DatabaseValidation._initialCatalogValidator.AddChar('_');
+					StringValidator validator = new StringValidator();
+					validator.AddRange('a', 'z');
+					validator.AddRange('0', '9');
+					validator.AddChar('_');
+					DatabaseValidation._initialCatalogValidator = validator;
 				}
 
 				return _initialCatalogValidator;
@@ -38,8 +39,9 @@ namespace Nordalix.Database.Administration.Core
 			{
 				if (DatabaseValidation._nameValidator == null)
 				{
-					DatabaseValidation._nameValidator = new StringValidator(StringValidateMode.RangeIsInvalid);
-					DatabaseValidation._nameValidator.AddChars('\\', '/', ':', '*', '?', '"', '<', '>', '|', '.');
+					StringValidator validator = new StringValidator(StringValidateMode.RangeIsInvalid);
+					validator.AddChars('\\', '/', ':', '*', '?', '"', '<', '>', '|', '.');
+					DatabaseValidation._nameValidator = validator;
 				}
 
 				return _nameValidator;
