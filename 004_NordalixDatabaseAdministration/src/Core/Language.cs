@@ -142,7 +142,7 @@ namespace Nordalix.Database.Administration.Core
         public override int GetHashCode()
         {
             // The hash comes from Code, so a null Code throws here.
-            return this.Code.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.Code);
         }
 
         /// <summary>
