@@ -57,7 +57,7 @@ namespace Nordalix.Database.Administration.Core
                         if (value != ItemState.New) { _state = value; }
                         break;
                     case ItemState.Deleted:
-                        if ((value == ItemState.Deleted && Id < 0) || value == ItemState.Undefined) { _state = value; }
+                        if ((value == ItemState.New && Id < 0) || value == ItemState.Undefined) { _state = value; }
                         break;
                 }
             }
