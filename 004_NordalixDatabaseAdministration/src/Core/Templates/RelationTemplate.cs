@@ -126,11 +126,11 @@ namespace Nordalix.Database.Administration.Core.Templates
 
             // If the table fits field 1, some table in tables must fit field 2, and the reverse
             // holds for field 2; an empty tables array accepts any partner. A table that fits
-            // field 1 is judged only by that branch, so the field 2 branch is never tried for it.
+            // field 1 but finds no partner there is still tried against field 2.
             if (Field1Template.AppliesToTable(table))
             {
                 if (tables.Length == 0) { return true; }
-                return tables.Any(t => Field2Template.AppliesToTable(t));
+                if (tables.Any(t => Field2Template.AppliesToTable(t))) { return true; }
             }
 
             if (Field2Template.AppliesToTable(table))
