@@ -227,15 +227,16 @@ namespace Nordalix.Database.Administration.Core.Templates
                 return true;
             }
 
-            // A string is compared against Name with case-sensitive current-culture rules. Any
-            // other object counts as equal when the hash codes match, which for two templates
-            // means equal names.
+            // A string is compared against Name with case-sensitive current-culture rules.
+            // Another template counts as equal when its name is the same; any other object does
+            // not.
             if (obj is string)
             {
                 return string.Compare(Name, obj.ToString(), StringComparison.CurrentCulture) == 0;
             }
 
-            return GetHashCode() == obj.GetHashCode();
+            var other = obj as Template;
+            return other != null && string.Equals(Name, other.Name);
         }
 
         /// <summary>
