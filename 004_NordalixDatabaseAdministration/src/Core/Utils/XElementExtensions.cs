@@ -39,7 +39,7 @@ namespace Nordalix.Database.Administration.Core.Utils
         /// <param name="attributeName">Name of the attribute.</param>
         /// <param name="defaultValue">The default value to use if the value cannot be parsed as a <see cref="Boolean"/>.</param>
         /// <returns>
-        ///     If the attribute's <see cref="object">value</see> cannot be parsed as a <see cref="System.Boolean"/> value; <c>false</c>, 
+        ///     If the attribute's <see cref="object">value</see> cannot be parsed as a <see cref="System.Boolean"/> value; the value specified in <paramref name="defaultValue"/>, 
         ///     otherwise the parsed <see cref="System.Boolean"/> value of the attribute.
         /// </returns>
         public static bool GetAttributeValueBool(this XElement element, string attributeName, bool defaultValue)
@@ -57,9 +57,10 @@ namespace Nordalix.Database.Administration.Core.Utils
             }
 
             object rawValue = element.Attribute(attributeName).Value;
-            if (Boolean.TryParse((string)rawValue, out value))
+            bool parsedValue;
+            if (Boolean.TryParse((string)rawValue, out parsedValue))
             {
-                return value;
+                return parsedValue;
             }
 
             int numericValue;
@@ -174,7 +175,8 @@ namespace Nordalix.Database.Administration.Core.Utils
             var value = GetAttributeValue(element, attributeName, null);
             if (value != null)
             {
-                return (T)Enum.Parse(typeof(T), value.ToString(), true);
+                T parsedEnum;
+                return Enum.TryParse<T>(value.ToString(), true, out parsedEnum) ? parsedEnum : defaultValue;
             }
             else
             {
