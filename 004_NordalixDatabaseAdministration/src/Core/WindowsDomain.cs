@@ -28,9 +28,9 @@ namespace Nordalix.Database.Administration.Core {
         return true;
       }
       if (obj is string) {
-        return this.GetHashCode() == obj.ToString().ToLower().GetHashCode();
+        return this.Name.ToLower() == obj.ToString().ToLower();
       } else {
-        return this.GetHashCode() == obj.GetHashCode();
+        return obj is WindowsDomain && this.Name.ToLower() == ((WindowsDomain)obj).Name.ToLower();
       }
     }
     public override int GetHashCode() {
