@@ -64,7 +64,7 @@ namespace Nordalix.Database.Administration.Core
                     }
 
                     Domain = isLocalGroup ? "" : accountParts[0];
-                    AccountName = isLocalGroup ? "" : accountParts[1];
+                    AccountName = isLocalGroup ? value : accountParts[1];
                 }
                 else
                 {
@@ -132,7 +132,8 @@ namespace Nordalix.Database.Administration.Core
                 return true;
             }
 
-            return Sid.GetHashCode() == obj.GetHashCode();
+            var other = obj as WindowsGroup;
+            return other != null ? string.Equals(Sid, other.Sid) : Sid.Equals(obj);
         }
 
         public override int GetHashCode()
