@@ -1,7 +1,7 @@
 /*
  * Describes a Windows account identified by its SID, storing the domain in upper case and the
  * account name in lower case. Account joins them as domain\name and splits such text back into the
- * two parts. Equality and hashing depend only on the SID string's hash.
+ * two parts. Equality depends only on the SID string, and hashing on the SID string's hash.
  */
 using System;
 using System.Runtime.Serialization;
@@ -105,19 +105,19 @@ namespace Nordalix.Database.Administration.Core
 		//========================================================================================
 		#region Methods
 		/// <summary>
-		/// Compares the hash code of the SID of this instance to the hash code of a specified object.
+		/// Compares the SID of this instance to the SID of a specified object.
 		/// </summary>
 		/// <param name="obj">An object.</param>
-		/// <returns><c>true</c> if the object is this instance or has the same hash code as the SID, otherwise <c>false</c>.</returns>
+		/// <returns><c>true</c> if the object is this instance, a user with the same SID or the SID's text, otherwise <c>false</c>.</returns>
 		public override bool Equals(object obj)
 		{
 			if (Object.ReferenceEquals(obj, null))
 				return false;
 			if (Object.ReferenceEquals(obj, this))
 				return true;
-			// Any other object counts as equal when its hash code matches the SID string's hash,
-			// so another user with the same SID matches, and so does a string with the SID's text.
-			return this.Sid.GetHashCode() == obj.GetHashCode();
+			// Another user counts as equal when its SID matches this instance's SID, and so does a string with the SID's text.
+			var other = obj as WindowsUser;
+			return (other != null) ? string.Equals(this.Sid, other.Sid) : this.Sid.Equals(obj);
 		}
 
 		/// <summary>
