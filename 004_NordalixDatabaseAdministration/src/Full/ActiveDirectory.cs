@@ -238,6 +238,8 @@ namespace Nordalix.Database.Administration.Full
 						referencedDomainName.EnsureCapacity((int)cchReferencedDomainName);
 						if (LookupAccountSid(null, sidBinary, name, ref cchName, referencedDomainName, ref cchReferencedDomainName, out sidUse) == false)
 							err = Marshal.GetLastWin32Error();
+						else
+							err = NO_ERROR;
 					}
 				}
 
