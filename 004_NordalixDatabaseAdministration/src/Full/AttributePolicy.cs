@@ -79,7 +79,7 @@ namespace Nordalix.Database.Administration.Full
 
                 if (!(policy == null && setPolicy == null))
                 {
-                    if (policy == null || !policy.Equals(value))
+                    if (policy == null || !policy.Equals(setPolicy))
                     {
                         this._value = setPolicy;
                         this.IsDirty = true;
