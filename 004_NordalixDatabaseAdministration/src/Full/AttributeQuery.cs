@@ -115,7 +115,7 @@ namespace Nordalix.Database.Administration.Full
                     return;
                 }
 
-                if (string.IsNullOrWhiteSpace(val) && !string.IsNullOrWhiteSpace((string)_query))
+                if (string.IsNullOrWhiteSpace(val) && !string.IsNullOrWhiteSpace((string)Value))
                 {
                     _query = string.Empty;
                     if(_value != null)
