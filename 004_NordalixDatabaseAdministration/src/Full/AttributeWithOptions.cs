@@ -66,7 +66,7 @@ namespace Nordalix.Database.Administration.Full
 
 					if (this._value != null && option != null && !this._value.Equals(option))
 					{
-						this._value = Metadata.Options.Lookup(value);
+						this._value = option;
 						IsDirty = true;
 					}
 				}
