@@ -1529,8 +1529,10 @@ namespace Nordalix.Database.Administration.Full
                 var myprocresult = proc.Execute(false);
                 myresult = myprocresult.Data;
             }
-            catch
+            catch (Exception exception)
             {
+                Log.Error("Failed to get offline database details.", exception);
+                throw;
             }
             return myresult;
         }
@@ -1552,8 +1554,10 @@ namespace Nordalix.Database.Administration.Full
                 var myprocresult = proc.Execute(false);
                 myresult = myprocresult.Data;
             }
-            catch
+            catch (Exception exception)
             {
+                Log.Error("Failed to get synchronization transaction log.", exception);
+                throw;
             }
             return myresult;
         }
