@@ -723,9 +723,9 @@ namespace Nordalix.Database.Administration.Full
                     if (_languages != null)
                         return _languages;
 
-                    _languages = new Core.LanguageCollection();
+                    var languages = new Core.LanguageCollection();
                     if (OwnerElement == null)
-                        return _languages;
+                        return _languages = languages;
 
                     var defaultCode = string.Empty;
                     var setting = OwnerElement.Elements ("setting").FirstOrDefault (e =>
@@ -746,8 +746,9 @@ namespace Nordalix.Database.Administration.Full
                             if (known != null && !string.IsNullOrEmpty (known.Name))
                                 name = known.Name;
                         }
-                        _languages.Add (new Core.Language (code, name, active, isDefault));
+                        languages.Add (new Core.Language (code, name, active, isDefault));
                     }
+                    _languages = languages;
                     return _languages;
                 }
             }

@@ -123,8 +123,8 @@ namespace Nordalix.Database.Administration.Full
                     return this._languages;
                 }
 
-                this._languages = new LanguageCollection();
                 XElement element = this.GetAttribute("defaultlanguage");
+                this._languages = new LanguageCollection();
 
                 if (element == null)
                 {
@@ -162,7 +162,7 @@ namespace Nordalix.Database.Administration.Full
                     return this._items;
                 }
 
-                this._items = new List<Database>();
+                var items = new List<Database>();
 
                 Log.DebugFormat("Loading database on server {0}", this.Server);
 
@@ -178,7 +178,7 @@ namespace Nordalix.Database.Administration.Full
 
                     foreach (XElement node in element.Descendants("database"))
                     {
-                        this._items.Add(
+                        items.Add(
                             new Database(
                                 this,
                                 node.GetAttributeValueString("name"),
@@ -199,6 +199,7 @@ namespace Nordalix.Database.Administration.Full
                     }
                 }
 
+                this._items = items;
                 return this._items;
             }
         }
