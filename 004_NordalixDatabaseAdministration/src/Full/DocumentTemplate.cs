@@ -77,7 +77,7 @@ namespace Nordalix.Database.Administration.Full
 		{
 			get
 			{
-				if (this._lastAccessedBy == null)
+				if (this._lastAccessedBy == null || this._lastAccessedBy.Id != GetAttribute("lastaccessuser", 0))
 				{
 					this._lastAccessedBy = base.Database.Users.Lookup(GetAttribute("lastaccessuser", 0));
 				}

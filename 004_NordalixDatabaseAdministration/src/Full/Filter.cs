@@ -110,7 +110,7 @@ namespace Nordalix.Database.Administration.Full
         {
             get
             {
-                if (_lastAccessedBy == null)
+                if (_lastAccessedBy == null || _lastAccessedBy.Id != GetAttribute("lastaccessuser", 0))
                 {
                     _lastAccessedBy = this.Database.Users.Lookup(GetAttribute("lastaccessuser", 0));
                 }

@@ -44,7 +44,7 @@ namespace Nordalix.Database.Administration.Full {
     }
     public User LastAccessedBy {
       get {
-        if (this._lastAccessedBy == null) {
+        if (this._lastAccessedBy == null || this._lastAccessedBy.Id != this.GetAttribute("lastaccessuser", 0)) {
           this._lastAccessedBy = this.Database.Users.Lookup(this.GetAttribute("lastaccessuser", 0));
         }
         return this._lastAccessedBy;
