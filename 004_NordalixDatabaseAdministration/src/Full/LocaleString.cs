@@ -482,7 +482,7 @@ namespace Nordalix.Database.Administration.Full
 
 			if (languages != null && languages.ActiveLanguages != null)
 			{
-				foreach (var language in this.Database.Languages.ActiveLanguages)
+				foreach (var language in languages.ActiveLanguages)
 				{
 					var value = this.GetAttribute(language.Code);
 					if (!string.IsNullOrEmpty(value))
