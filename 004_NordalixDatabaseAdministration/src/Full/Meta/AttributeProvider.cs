@@ -281,7 +281,7 @@ namespace Nordalix.Database.Administration.Full.Meta
 
         public override int GetHashCode()
         {
-            return this.Id.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Id);
         }
 
         public override string ToString()
