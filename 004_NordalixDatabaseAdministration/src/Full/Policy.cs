@@ -140,7 +140,7 @@ namespace Nordalix.Database.Administration.Full
 					explicitViews.ForEach(v => items.Add(v));
 				}
 
-				return items.ToArray();
+				return items.Distinct().ToArray();
 			}
 		}
 
