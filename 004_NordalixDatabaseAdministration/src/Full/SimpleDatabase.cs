@@ -775,7 +775,7 @@ namespace Nordalix.Database.Administration.Full
                 group = _newItemsCache
                     .Where(i => i is Simple.Group)
                     .Select(i => i as Simple.Group)
-                    .FirstOrDefault(i => string.Compare(i.Name, name, false) == 0);
+                    .FirstOrDefault(i => string.Compare(i.Name, name, true) == 0);
             }
 
             VerifyItem(group, "group", key);
@@ -1152,7 +1152,7 @@ namespace Nordalix.Database.Administration.Full
 		/// </returns>
 		public bool ContainsCategory(object key)
 		{
-			return (Database.Categories.LookupString(key) != null);
+			return (Database.Categories.Lookup(key) != null);
 		}
 
 		/// <summary>
