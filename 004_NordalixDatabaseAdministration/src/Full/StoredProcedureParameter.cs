@@ -147,7 +147,7 @@ namespace Nordalix.Database.Administration.Full
 				return VarEnum.VT_I4;
 
 			if (string.Compare(valueType, "float", true) == 0)
-				return VarEnum.VT_R4;
+				return VarEnum.VT_R8;
 
 			if (string.Compare(valueType, "decimal", true) == 0)
 				return VarEnum.VT_R8;
