@@ -286,7 +286,14 @@ namespace Nordalix.Database.Administration.Full
                 throw new Exception("Parameters cannot be removed from system stored procedures.");
             }
 
-            _parameters.Remove(name);
+            if (!_parameters.Remove(name))
+            {
+                KeyValuePair<string, StoredProcedureParameter> entry = _parameters.FirstOrDefault(p => String.Compare(p.Value.Name, name, true) == 0);
+                if (entry.Value != null)
+                {
+                    _parameters.Remove(entry.Key);
+                }
+            }
         }
     }
 }
