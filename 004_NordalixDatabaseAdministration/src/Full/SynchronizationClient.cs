@@ -165,7 +165,7 @@ namespace Nordalix.Database.Administration.Full
 				}
 				catch (Exception ex)
 				{
-					_log.ErrorFormat("Failed to delete synchronization client. [id={0}, client id={1}]", this.Id, this.ClientId, ex.Message);
+					_log.ErrorFormat("Failed to delete synchronization client. [id={0}, client id={1}, error={2}]", this.Id, this.ClientId, ex.Message);
 					throw;
 				}
 
