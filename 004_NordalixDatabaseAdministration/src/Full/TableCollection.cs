@@ -389,9 +389,10 @@ namespace Nordalix.Database.Administration.Full
             // See if we already have a table matching the template.
             table = this.Lookup(template);
             // A table matched by the Lookup overload that takes the template object itself is
-            // returned unchanged, without ApplyTemplate being called on it.
+            // updated in place with the template before it is returned.
             if (table != null)
             {
+                table.ApplyTemplate(template);
                 return table;
             }
 
