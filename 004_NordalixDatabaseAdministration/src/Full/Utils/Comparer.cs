@@ -290,6 +290,26 @@ namespace Nordalix.Database.Administration.Full.Utils
 				}
 			}
 
+			// attributes present only in the source element...
+			foreach (var sourceAttribute in sourceElement.Attributes().ToList())
+			{
+				var attributeMeta = meta.Item(sourceAttribute.Name.ToString());
+				if (attributeMeta == null)
+				{
+					continue;
+				}
+
+				if (targetElement.Attributes().Any(a => string.Compare(a.Name.ToString(), attributeMeta.Name, true) == 0))
+				{
+					continue;
+				}
+
+				if (this.CompareAttribute(attributeMeta, null, sourceAttribute) == false)
+				{
+					result = false;
+				}
+			}
+
 			return result;
 		}
 
