@@ -135,7 +135,7 @@ namespace Nordalix.Database.Administration.Full
 
 			// Resets the default value of the guid attribute. Needed when
 			// creating a new /system/actionpads/file/folder element.
-			if (result && this.State == ItemState.New && string.Compare(attribute.Metadata.Name, "guid", true) == 0)
+			if (result && base.State == ItemState.New && string.Compare(attribute.Metadata.Name, "guid", true) == 0)
 			{
 				attribute.SetValue(string.Empty, false);
 			}

@@ -59,7 +59,7 @@ namespace Nordalix.Database.Administration.Full
         protected override bool FinalizeLoadedAttribute(Attribute attribute)
         {
             bool empty = base.FinalizeLoadedAttribute(attribute);
-            if (empty && State == ItemState.New)
+            if (empty && base.State == ItemState.New)
             {
                 if (String.Compare(attribute.Metadata.Name, "guid", true) == 0)
                 {

@@ -81,7 +81,7 @@ namespace Nordalix.Database.Administration.Full
             // Defaults are written only when the base accepted the attribute and the file is still
             // new. Existing files keep their stored values.
             if (returnValue &&
-                this.State == ItemState.New)
+                base.State == ItemState.New)
             {
                 if (string.Compare(attribute.Metadata.Name, "guid", true) == 0)
                 {
