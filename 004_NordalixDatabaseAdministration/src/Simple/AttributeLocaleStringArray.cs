@@ -37,7 +37,7 @@ namespace Nordalix.Database.Administration.Simple
 			set
 			{
 				var localeStrings = CreateLocaleStringArray(value);
-				if (!this.AreArraysEqual(localeStrings, (this._value as List<LocaleString>).ToArray()))
+				if (!this.AreArraysEqual(localeStrings ?? new LocaleString[0], (this._value as List<LocaleString>).ToArray()))
 				{
 					this._value = new List<LocaleString>();
 					if (localeStrings != null)
