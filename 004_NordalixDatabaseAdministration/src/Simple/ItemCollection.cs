@@ -55,7 +55,7 @@ namespace Nordalix.Database.Administration.Simple
 			// An id that is already present leaves the stored entry untouched.
 			if (!_items.ContainsKey(item.Id))
 				_items.Add(item.Id, item);
-			return item;
+			return _items[item.Id];
 		}
 
 		/// <summary>
@@ -123,11 +123,11 @@ namespace Nordalix.Database.Administration.Simple
 		/// <param name="key">The items current id.</param>
 		public virtual void Remove(object key)
 		{
-			// The key is resolved with Lookup, and removal uses the found item's id; an unknown
-			// key does nothing.
+			// The key is resolved with Lookup, and removal uses the key the found item is stored
+			// under; an unknown key does nothing.
 			T item = this.Lookup(key);
 			if (item != null)
-				_items.Remove(item.Id);
+				_items.Remove(_items.First(p => ReferenceEquals(p.Value, item)).Key);
 		}
 		#endregion
 	}
