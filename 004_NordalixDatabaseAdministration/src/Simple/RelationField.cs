@@ -75,8 +75,8 @@ namespace Nordalix.Database.Administration.Simple
 
 			switch (name.ToLower())
 			{
-				case "relationcountmax":
-				case "relationcountmin":
+				case "relationmaxcount":
+				case "relationmincount":
 					if (State != ItemState.New)
 						return false;
 					break;
