@@ -65,7 +65,7 @@ namespace Nordalix.Database.Administration.Simple
         /// <returns></returns>
         public T Lookup(int key)
         {
-            return _items.SingleOrDefault(delegate(T i)
+            return _items.FirstOrDefault(delegate(T i)
             {
                 return i.Id == key;
             });
@@ -88,7 +88,7 @@ namespace Nordalix.Database.Administration.Simple
         {
             if (item == null) { throw new ArgumentException("item must be specified"); }
             // do not add duplicates that are of the same type
-            if (Lookup(item.Id) == null || Lookup(item.Id).GetType() != item.GetType())
+            if (!_items.Any(i => i.Id == item.Id && i.GetType() == item.GetType()))
                 _items.Add(item);
             return item;
         }
