@@ -80,11 +80,14 @@ namespace Nordalix.Database.Administration.Simple
         {
             get
             {
-                return _conditions.IsDirty;
+                return _conditions != null && _conditions.IsDirty;
             }
             set
             {
-                _conditions.IsDirty = value;
+                if (_conditions != null)
+                {
+                    _conditions.IsDirty = value;
+                }
             }
         }
 
