@@ -170,7 +170,7 @@ namespace Nordalix.Database.Administration.Simple
 
             set
             {
-                if (string.Compare(_value1, value, StringComparison.CurrentCultureIgnoreCase) != 0)
+                if (string.Compare(_value1, value, StringComparison.Ordinal) != 0)
                 {
                     _value1 = value;
                     IsDirty = true;
@@ -190,7 +190,7 @@ namespace Nordalix.Database.Administration.Simple
 
             set
             {
-                if (string.Compare(_value2, value, StringComparison.CurrentCultureIgnoreCase) != 0)
+                if (string.Compare(_value2, value, StringComparison.Ordinal) != 0)
                 {
                     _value2 = value;
                     IsDirty = true;
