@@ -230,26 +230,28 @@ namespace Nordalix.Telavox
         /// </summary>
         private bool ShowLoginDialog()
         {
-            var loginForm = new LoginForm();
-            loginForm.Username = _api.Username;
-
-            if (loginForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            using (var loginForm = new LoginForm())
             {
-                return false;
-            }
+                loginForm.Username = _api.Username;
 
-            var credentialStore = new CredentialStore()
-            {
-                Username = loginForm.Username,
-                Password = loginForm.RememberCredentials ? loginForm.Password : string.Empty,
-            };
+                if (loginForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return false;
+                }
+
+                var credentialStore = new CredentialStore()
+                {
+                    Username = loginForm.Username,
+                    Password = loginForm.RememberCredentials ? loginForm.Password : string.Empty,
+                };
             
-            credentialStore.StoreCredentials(_application);
+                credentialStore.StoreCredentials(_application);
 
-            _api.Username = loginForm.Username;
-            _api.SetPassword(loginForm.Password);
+                _api.Username = loginForm.Username;
+                _api.SetPassword(loginForm.Password);
 
-            return true;
+                return true;
+            }
         }
 
         /// <summary>
@@ -365,7 +367,7 @@ namespace Nordalix.Telavox
     public class TelavoxTab : UserControl, IPropPage
     {
         /// <summary>
-        /// Stores the initial value of the checkbox, for comparison when persisting in Apply().
+        /// Stores the last persisted value of the checkbox, for comparison when persisting in Apply().
         /// </summary>
         private bool _callUsingMobile;
         private TelavoxSettings _settings;
@@ -424,7 +426,7 @@ namespace Nordalix.Telavox
         }
 
         /// <summary>
-        /// Writes only when the checkbox differs from the value read at construction, so checking
+        /// Writes only when the checkbox differs from the value last read or written, so checking
         /// and then unchecking before Apply writes nothing.
         /// </summary>
         public void Apply()
@@ -432,6 +434,7 @@ namespace Nordalix.Telavox
             if (_callUsingMobile != UseMobile.Checked)
             {
                 _settings.UseMobileCallouts = UseMobile.Checked;
+                _callUsingMobile = UseMobile.Checked;
             }
         }
 
