@@ -74,7 +74,7 @@ namespace Nordalix.Telavox
             string message = string.Empty;
 
             if (response.Content.Headers.ContentType != null &&
-                response.Content.Headers.ContentType.ToString().Equals("application/json", StringComparison.OrdinalIgnoreCase))
+                string.Equals(response.Content.Headers.ContentType.MediaType, "application/json", StringComparison.OrdinalIgnoreCase))
             {
                 try
                 {
@@ -168,7 +168,7 @@ namespace Nordalix.Telavox
                         "Did not receive authorization cookie from Telavox API."
                     );
                 }
-                _authCookie = cookieArray.SingleOrDefault();
+                _authCookie = string.Join("; ", cookieArray.Select(c => c.Split(';')[0].Trim()));
             }
         }
 
