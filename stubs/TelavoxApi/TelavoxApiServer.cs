@@ -2,8 +2,8 @@
  * Stand-in for the Telavox HTTP API that the add-in places calls through. It serves one account on
  * http://127.0.0.1:<port>/: "GET auth/login" checks HTTP Basic credentials and opens a session
  * (one Set-Cookie), "GET dial/<number>[?onlycallmobile=true]" places a call for an open session
- * and prints it. Replies are "application/json" {"message": ...}; a missing or unknown session or
- * wrong credentials give 401.
+ * and prints it. Replies are "application/json; charset=utf-8" {"message": ...}; a missing or
+ * unknown session or wrong credentials give 401.
  *
  * Usage: TelavoxApiStandIn <port> <username> <password>
  */
@@ -139,7 +139,7 @@ namespace Nordalix.Stubs
         {
             var body = Encoding.UTF8.GetBytes("{\"message\":\"" + message + "\"}");
             context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
