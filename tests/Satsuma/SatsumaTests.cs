@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using Nordalix.Satsuma.Data;
 using Nordalix.Satsuma.Data.Pro;
@@ -59,21 +60,45 @@ namespace Nordalix.Tests.Satsuma
 			row2[1] = "P"; row2[44] = "5560002"; row2[72] = "1200";
 			string header = string.Join(";", Enumerable.Range(1, 80).Select(i => "col" + i));
 			string file = Path.Combine(_folder, "work.txt");
-			File.WriteAllText(file, header + "\r\n" + string.Join(";", row1) + "\r\n\r\n" + string.Join(";", row2) + "\r\n", Encoding.GetEncoding("ISO-8859-1"));
+			File.WriteAllText(file, header + "\r\n" + string.Join(";", row1) + "\r\n\r\n" + string.Join(";", row2) + "\r\n;P;x\r\n", Encoding.GetEncoding("ISO-8859-1"));
 
 			var reader = new ImportFileReader();
 			reader.Filename = file;
 			reader.ColumnDelimiter = ';';
 			reader.KeepRowTypeCount = true;
 
-			Assert.Equal(2, reader.Read());
+			Assert.Equal(3, reader.Read());
 			var rows = ((XmlDocument)reader.Output).SelectNodes("/datarows/datarow").Cast<XmlElement>().ToList();
 			Assert.Equal("M", rows[0].GetAttribute("field-2"));
 			Assert.Equal("Åby Bygg AB", rows[0].GetAttribute("field-46"));
 			Assert.False(rows[0].HasAttribute("field-73"));        // numeric column: 0 means no value
 			Assert.Equal("1200", rows[1].GetAttribute("field-73"));
+			Assert.Equal("x", rows[2].GetAttribute("field-3"));    // a row shorter than the header
+			Assert.False(rows[2].HasAttribute("field-4"));
 			Assert.Equal(1, reader.RowTypeCounts["M"]);
-			Assert.Equal(1, reader.RowTypeCounts["P"]);
+			Assert.Equal(2, reader.RowTypeCounts["P"]);
+		}
+
+		[Fact]
+		public void ServiceRepliesKeepTheirLettersBeyondAscii()
+		{
+			using (var service = new System.Net.HttpListener())
+			{
+				var address = "http://127.0.0.1:" + Nordalix.Tests.Telavox.Loopback.FreePort() + "/";
+				service.Prefixes.Add(address);
+				service.Start();
+				Task.Run(() =>
+				{
+					var context = service.GetContext();
+					var body = Encoding.UTF8.GetBytes("<Hit><Name>Åby Bygg AB</Name></Hit>");
+					context.Response.ContentType = "text/xml; charset=utf-8";
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				});
+
+				var request = new WebRequest { Address = address, Method = "GET" };
+				Assert.Equal("<Hit><Name>Åby Bygg AB</Name></Hit>", request.GetResponseXml());
+			}
 		}
 
 		[Fact]
