@@ -129,12 +129,14 @@ namespace Nordalix.Tests.Database
 			parameters.Add("@@none", null);
 			parameters.Add("@@yes", true, VarEnum.VT_BOOL);
 			parameters.Add("@@no", false, VarEnum.VT_BOOL, ParameterDirection.InOut);
+			parameters.Add("@@unset", null, VarEnum.VT_BOOL);
 			var byName = parameters.ToDictionary(p => p.Name);
 			Assert.Equal(VarEnum.VT_I4, byName["@@int"].DataType);
 			Assert.Equal(VarEnum.VT_I4, byName["@@long"].DataType);
 			Assert.Equal(VarEnum.VT_BSTR, byName["@@text"].DataType);
 			Assert.Equal(VarEnum.VT_NULL, byName["@@none"].DataType);
 			Assert.Equal("-1", byName["@@yes"].Value);
+			Assert.Null(byName["@@unset"].Value);
 			Assert.Equal("<parameter name=\"@@no\" value=\"0\" valuetype=\"11\" output=\"1\" />", byName["@@no"].ToString());
 			Assert.Throws<ArgumentException>(() => parameters.Add("@@guid", Guid.Empty));
 		}

@@ -72,6 +72,8 @@ namespace Nordalix.Tests.DatabaseAdministration
 
 			var company = simple.GetTable("company");
 			Assert.Equal(ItemState.Unmodified, company.State);
+			company.TableOrder = company.TableOrder;
+			Assert.Equal(ItemState.Unmodified, company.State);
 			Assert.Same(company, simple.Merge(company));
 			Assert.True(database.Batch.IsEmpty);
 

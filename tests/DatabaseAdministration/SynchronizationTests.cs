@@ -35,6 +35,9 @@ namespace Nordalix.Tests.DatabaseAdministration
 			var changed = third.SynchronizationFilters.Lookup("Field staff");
 			Assert.Equal("city = Lund", changed.Tables.Lookup("company").Query.Conditions[0].ToString());
 			Assert.Equal("field", changed.Tables.Lookup("company").Query.Conditions[0].Type1);
+			changed.Tables.Lookup("company").Query.Conditions[0].Value2 = "LUND";
+			third.Save();
+			Assert.Equal("city = LUND", DemoCopy.Reopen(database).SynchronizationFilters.Lookup("Field staff").Tables.Lookup("company").Query.Conditions[0].ToString());
 			changed.Delete();
 			third.Save();
 			Assert.Empty(DemoCopy.Reopen(database).SimpleDatabase.SynchronizationFilterNames);
