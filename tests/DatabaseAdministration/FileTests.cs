@@ -14,6 +14,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 		public void SystemFilesAndDocumentsAreSavedReadRenamedAndDeleted()
 		{
 			var database = DemoCopy.Open();
+			Assert.Equal(new[] { "VBA 10.0", "Settings" }, new[] { database.VbaFile.GetAttribute("name"), database.SettingsFile.GetAttribute("name") });
 			database.VbaFile.Data = Encoding.UTF8.GetBytes("Sub Main()\nEnd Sub");
 			database.ActionpadsFile.Data = Encoding.UTF8.GetBytes("<actionpads/>");
 			database.SettingsFile.Data = Encoding.UTF8.GetBytes("[settings]");
@@ -62,6 +63,11 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])reopened.Attribute("icon").Value);
 			Assert.Equal("city = 'lund'", reopened.Fields.Lookup("type").Attribute("optionquery").Value);
 			Assert.True(reopened.GetAttribute("icon", 0) > 1000);
+
+			var again = DemoCopy.Reopen(database);
+			again.Tables.Lookup("company").Fields.Lookup("type").Attribute("optionquery").Value = "";
+			again.Save();
+			Assert.Null(DemoCopy.Reopen(database).Tables.Lookup("company").Fields.Lookup("type").Attribute("optionquery").Value);
 		}
 	}
 }

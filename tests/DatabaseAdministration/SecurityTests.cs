@@ -51,6 +51,7 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Throws<ModifyAdministratorGroupAccessException>(() => policy.UpdateAccess(administrators, (AccessType)1));
 			policy.AddMember(administrators, (AccessType)1);
 			Assert.Equal(AccessType.ReadWriteAddDelete, policy.GetAccess(administrators));
+			Assert.Equal(new[] { "company", "person" }, policy.AppliedTo.OfType<Table>().Select(t => t.Name).ToArray());
 			Assert.Throws<AttributeNotWriteableException>(() => database.Users.Lookup(1).IsActive = false);
 			Assert.Throws<AttributeNotWriteableException>(() => administrators.Name = "Admins");
 			Assert.Throws<DeleteSystemItemException>(() => database.Users.Lookup(1).Delete());
