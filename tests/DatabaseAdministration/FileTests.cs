@@ -7,7 +7,7 @@ using File = System.IO.File;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's system files and documents, job 3 of its second issue, kept by the stand-in's file store.</summary>
+	/// <summary>004's system files and documents, kept by the stand-in's file store.</summary>
 	public class FileTests
 	{
 		[Fact]

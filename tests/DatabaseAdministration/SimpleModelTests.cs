@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's detached (Simple) model, job 5 of its second issue, against a copy of the stand-in's demo database.</summary>
+	/// <summary>004's detached (Simple) model, against a copy of the stand-in's demo database.</summary>
 	public class SimpleModelTests
 	{
 		[Fact]

@@ -8,7 +8,7 @@ using AdminDatabase = Nordalix.Database.Administration.Full.Database;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's read-only open from a snapshot folder, job 6 of its second issue.</summary>
+	/// <summary>004's read-only open from a snapshot folder.</summary>
 	public class SnapshotTests
 	{
 		// A snapshot folder: the component's answers saved one per file (layout in the README, 004).

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's synchronization filters and clients, job 4 of its second issue: stored procedures of the stand-in
+	/// <summary>004's synchronization filters and clients: stored procedures of the stand-in
 	/// (stubs/LdcComponent/src/Procedures.Sync.cs).</summary>
 	public class SynchronizationTests
 	{

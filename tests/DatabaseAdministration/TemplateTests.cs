@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's templates, job 1 of its second issue: the stand-in serves stubs/LdcComponent/data/templates.xml.</summary>
+	/// <summary>004's templates: the stand-in serves stubs/LdcComponent/data/templates.xml.</summary>
 	public class TemplateTests
 	{
 		[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Nordalix.Tests.DatabaseAdministration
 {
-	/// <summary>004's Windows accounts, job 2 of its second issue: the stand-in answers from
+	/// <summary>004's Windows accounts: the stand-in answers from
 	/// stubs/LdcComponent/data/directory.xml.</summary>
 	public class WindowsAccountTests
 	{
