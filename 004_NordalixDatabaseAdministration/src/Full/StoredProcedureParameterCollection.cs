@@ -286,13 +286,10 @@ namespace Nordalix.Database.Administration.Full
                 throw new Exception("Parameters cannot be removed from system stored procedures.");
             }
 
-            if (!_parameters.Remove(name))
+            StoredProcedureParameter parameter = Lookup(name);
+            if (parameter != null)
             {
-                KeyValuePair<string, StoredProcedureParameter> entry = _parameters.FirstOrDefault(p => String.Compare(p.Value.Name, name, true) == 0);
-                if (entry.Value != null)
-                {
-                    _parameters.Remove(entry.Key);
-                }
+                _parameters.Remove(parameter.Name);
             }
         }
     }
