@@ -170,5 +170,18 @@ namespace Nordalix.Tests.Satsuma
 			Assert.Equal("PAR id:", LanguageBundle.GetString("CompanyListItem.ParidLabel"));
 			Assert.Equal("Missing", LanguageBundle.GetString("NoSuchSection.Missing"));
 		}
+
+		[Fact]
+		public void AddedJobsAreAnnouncedWithTheirPositions()
+		{
+			var notifier = new Nordalix.Satsuma.Utility.JobsProgressNotifier.JobsProgressNotifier();
+			var announced = new System.Collections.Generic.List<int>();
+			notifier.JobAdded += e => announced.Add(e.Index);
+
+			notifier.AddJob(new Nordalix.Satsuma.Utility.JobsProgressNotifier.Job { Name = "Import" });
+			notifier.AddJob(new Nordalix.Satsuma.Utility.JobsProgressNotifier.Job { Name = "Export" });
+
+			Assert.Equal(new[] { 0, 1 }, announced);
+		}
 	}
 }

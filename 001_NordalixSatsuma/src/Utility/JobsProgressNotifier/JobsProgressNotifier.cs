@@ -1,6 +1,6 @@
 /*
  * Keeps an ordered list of jobs; AddJob appends one and returns the zero-based position it was
- * stored at, so the first job gets 0 and the second gets 1.
+ * stored at, so the first job gets 0 and the second gets 1, and raises JobAdded with that position.
  */
 using System.Collections.Generic;
 
@@ -21,6 +21,8 @@ namespace Nordalix.Satsuma.Utility.JobsProgressNotifier
         {
             int position = _jobs.Count;
             _jobs.Add(job);
+            if (JobAdded != null)
+                JobAdded(new JobProgressEventArgs { Index = position });
             return position;
         }
         #endregion
