@@ -44,9 +44,9 @@ namespace Nordalix.AutoUpdate
                 actualLength = 0;
             }
 
-            if (actualLength < state.ContentLength)
+            if (actualLength < state.ContentLength || state.ContentLength < 0)
             {
-                if (state.SupportsRanges)
+                if (state.SupportsRanges && state.ContentLength >= 0)
                 {
                     Log.Debug("Byte ranges supported.");
                     try

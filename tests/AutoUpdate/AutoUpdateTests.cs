@@ -98,6 +98,36 @@ namespace Nordalix.Tests.AutoUpdate
 		}
 
 		[Fact]
+		public void BuildOfUnknownLengthReplacesALeftOver()
+		{
+			var build = AddBuild("1.1.0.0", 100000);
+			var path = Path.Combine(_builds, "download.exe");
+			File.WriteAllBytes(path, new byte[1000]);
+			var url = "http://127.0.0.1:" + Loopback.FreePort() + "/file";
+			using (var listener = new System.Net.HttpListener())
+			{
+				listener.Prefixes.Add(url + "/");
+				listener.Start();
+				new Thread(() =>
+				{
+					// Every answer is sent chunked, so neither HEAD nor GET tells the length.
+					for (var served = 0; served < 2; served++)
+					{
+						var response = listener.GetContext().Response;
+						response.AddHeader("Accept-Ranges", "bytes");
+						response.SendChunked = true;
+						response.OutputStream.Write(build, 0, build.Length);
+						response.Close();
+					}
+				}) { IsBackground = true }.Start();
+
+				new HttpDownload().Download(url, path, CancellationToken.None);
+			}
+
+			Assert.Equal(build, File.ReadAllBytes(path));
+		}
+
+		[Fact]
 		public void ServerWithoutRangesGivesTheBuildInOnePlainGet()
 		{
 			var build = AddBuild("1.1.0.0", 100000);
