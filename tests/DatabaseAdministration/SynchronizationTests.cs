@@ -74,6 +74,9 @@ namespace Nordalix.Tests.DatabaseAdministration
 			Assert.Equal("2", (string)database.GetOfflineDatabaseDetails("LAPTOP-7").Element("details").Element("table").Attribute("records"));
 			Assert.Equal(new[] { "3" }, database.GetSynchronizationTransactionLog(30).Elements("synctransaction").Select(t => (string)t.Attribute("records")).ToArray());
 			Assert.Empty(database.GetOfflineDatabaseDetails("NO-SUCH").Elements());
+			Nordalix.LdcComponent.LdcServer.Run(root => Nordalix.LdcComponent.LdcServer.FindDatabase(root, database.Name).Element("data").Element("syncclient").SetAttributeValue("lastsyncstatus", "3"));
+			database.Refresh(false);
+			Assert.Equal(3, client.LastSyncStatus);
 
 			client.Delete();
 			database.Save();

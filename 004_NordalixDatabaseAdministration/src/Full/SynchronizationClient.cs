@@ -101,7 +101,7 @@ namespace Nordalix.Database.Administration.Full
             get { return this.OwnerElement.GetAttributeValueInt("lastsyncstatus"); }
 		}
 
-		private XElement OwnerElement { get; set; }
+		internal XElement OwnerElement { get; set; }
 
 		/// <summary>
 		/// Gets or sets a value indicating whether client should be reset on the next synchronization.

@@ -83,14 +83,18 @@ namespace Nordalix.Database.Administration.Full
 
             foreach (var c in clients)
             {
-                // A missing id attribute is read as 0. A matched client is reused as it is and is
-                // not handed the new element here.
+                // A missing id attribute is read as 0. A matched client is reused and handed the
+                // new element.
                 var syncClient = this.Lookup(c.GetAttributeValueInt("idsyncclient", 0));
 
                 if (syncClient == null)
                 {
                     // Creates a new sync client object.
                     syncClient = new SynchronizationClient(this.Database, this, c);
+                }
+                else
+                {
+                    syncClient.OwnerElement = c;
                 }
 
                 syncedClients.Add(syncClient);
