@@ -132,7 +132,7 @@ namespace Nordalix.Tests.Database
 			parameters.Add("@@unset", null, VarEnum.VT_BOOL);
 			var byName = parameters.ToDictionary(p => p.Name);
 			Assert.Equal(VarEnum.VT_I4, byName["@@int"].DataType);
-			Assert.Equal(VarEnum.VT_I4, byName["@@long"].DataType);
+			Assert.Equal(VarEnum.VT_I8, byName["@@long"].DataType);
 			Assert.Equal(VarEnum.VT_BSTR, byName["@@text"].DataType);
 			Assert.Equal(VarEnum.VT_NULL, byName["@@none"].DataType);
 			Assert.Equal("-1", byName["@@yes"].Value);

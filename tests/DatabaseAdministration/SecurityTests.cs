@@ -96,6 +96,8 @@ namespace Nordalix.Tests.DatabaseAdministration
 			var wrong = new StoredProcedure(database, "csp_getrecords");
 			wrong.Parameters.Add("@@table", "nothing");
 			Assert.Throws<StoredProcedureExecutionException>(() => wrong.Execute());
+			wrong.Parameters.Add("@@count", 5000000000L);
+			Assert.Equal("20", (string)wrong.Parameters.Lookup("@@count").Xml.Attribute("valuetype"));
 		}
 	}
 }

@@ -49,9 +49,10 @@ namespace Nordalix.Database.Ldc {
         {
             if (value == null) {
                 return VarEnum.VT_NULL;
-            } else if (value.GetType() == typeof(int) ||
-                       value.GetType() == typeof(long)) {
+            } else if (value.GetType() == typeof(int)) {
                 return VarEnum.VT_I4;
+            } else if (value.GetType() == typeof(long)) {
+                return VarEnum.VT_I8;
             } else if (value.GetType() == typeof(float)) {
                 return VarEnum.VT_R4;
             } else if (value.GetType() == typeof(double)) {

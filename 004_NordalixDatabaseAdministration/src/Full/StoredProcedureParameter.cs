@@ -175,16 +175,18 @@ namespace Nordalix.Database.Administration.Full
 		private static VarEnum GetValueTypeFromValue(object value)
 		{
 			// Matching is by exact type, so an enum value or any unlisted type throws; Int64 maps
-			// to VT_I4 like Int32, Boolean maps to VT_I2 like Int16, and VT_VARIANT fits only a
+			// to VT_I8, Boolean maps to VT_I2 like Int16, and VT_VARIANT fits only a
 			// plain object instance.
 			if (value == null)
 				return VarEnum.VT_NULL;
 
 			Type type = value.GetType();
 
-			if (type == typeof(Int32) ||
-				type == typeof(Int64))
+			if (type == typeof(Int32))
 				return VarEnum.VT_I4;
+
+			if (type == typeof(Int64))
+				return VarEnum.VT_I8;
 
 			if (type == typeof(Int16) ||
 				type == typeof(Boolean))
